@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace BRAVEBEX.Maps.MapManagement.Views
+{
+	/// <summary>
+	/// Логика взаимодействия для MapToolsView.xaml
+	/// </summary>
+	public partial class MapToolsView : UserControl
+	{
+		public MapToolsView()
+		{
+			InitializeComponent();
+		}
+	}
+}

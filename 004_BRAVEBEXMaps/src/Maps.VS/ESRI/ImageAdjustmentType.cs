@@ -1,0 +1,9 @@
+namespace BRAVEBEX.Maps.ESRI
+{
+    public enum ImageAdjustmentType
+    {
+        Brightness,
+        Contrast,
+        Gamma
+    }
+}

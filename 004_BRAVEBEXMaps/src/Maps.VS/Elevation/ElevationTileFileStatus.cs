@@ -1,0 +1,10 @@
+namespace BRAVEBEX.Maps.Elevation
+{
+    public enum ElevationTileFileStatus
+    {
+        AVAILABLE,
+        NOT_FOUND,
+        CORRUPTED,
+        ERROR
+    }
+}

@@ -1,0 +1,13 @@
+using System.Windows;
+
+namespace BRAVEBEX.Maps.GeometryDebugger
+{
+    public partial class GeometryDebuggerView : Window
+    {
+        public GeometryDebuggerView()
+        {
+            InitializeComponent();
+
+        }
+    }
+}

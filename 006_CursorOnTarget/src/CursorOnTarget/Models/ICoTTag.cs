@@ -1,0 +1,6 @@
+namespace CursorOnTarget.Models
+{
+    public interface ICoTTag
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace MivoNix.Api.Model.Common;
+
+public enum ApiResultStatus
+{
+    Ok,
+    Error,
+    Forbidden,
+    Unauthorized,
+    Invalid,
+    NotFound,
+    Conflict
+}
