@@ -37,7 +37,7 @@ namespace QSCommandLine
 
                         if (currentArg.Contains("="))
                         {
-                            var splitted_input = currentArg.Substring(2).Split('=');
+                            var splitted_input = currentArg.Substring(2).Split('=', 2);
                             command = splitted_input[0];
                             arg = splitted_input[1];
                             start_string = true;
