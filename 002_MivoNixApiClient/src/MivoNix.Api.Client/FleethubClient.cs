@@ -67,7 +67,7 @@ namespace MivoNix.Api.Client
         {
             var result = await AuthRequest.GetToken(
                 this.GetHttpClient(), username, password, clientId, clientSecret, scope, tokenEndpoint);
-            if (result.Status != ApiResultStatus.Success)
+            if (result.Status != ApiResultStatus.Ok)
             {
                 return new ApiResult<string>(result.Status);
             }

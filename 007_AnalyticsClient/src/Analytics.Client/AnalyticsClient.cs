@@ -1,6 +1,6 @@
 using BRAVEBEX.Analytics.Client.Abstractions;
 using BRAVEBEX.Analytics.Model;
-using BRAVEBEX.SharedCore.Rest.Model;
+using MivoNix.Api.Model.Common;
 using System.Collections.Specialized;
 using System.Net.Http.Json;
 using System.Web;

@@ -114,3 +114,16 @@ namespace MivoNix.Api.Client.Requests
 
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface IMissionRequest
+    {
+        Task<ApiResult<MissionDto>> Get(string id);
+        Task<ApiResult<IEnumerable<MissionDto>>> GetAll();
+        Task<ApiResult> Delete(string id);
+        Task<ApiResult<MissionDto>> Post(MissionDto missionDTO);
+        Task<ApiResult<MissionDto>> Put(string id, MissionDto missionDTO);
+        Task<ApiResult<IEnumerable<MissionMetaData>>> GetSummary();
+    }
+}

@@ -109,3 +109,15 @@ namespace MivoNix.Api.Client.Requests
         }
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface IAccountRequest
+    {
+        Task<ApiResult> Register(RegisterRequestDto registerRequestDto);
+        Task<ApiResult> Delete(string email);
+        Task<ApiResult> ResetPassword(string username, SecureString newPassword);
+        Task<ApiResult> ChangePassword(SecureString currentPassword, SecureString newPassword);
+        Task<ApiResult> RequestConfirmationEmail(string email);
+    }
+}

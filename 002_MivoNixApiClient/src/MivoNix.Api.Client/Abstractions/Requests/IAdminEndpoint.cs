@@ -32,3 +32,11 @@ namespace MivoNix.Api.Client.Requests
 
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface IAdminEndpoint
+    {
+        Task<ApiResult> AssignRole(AssignRoleRequestDto assignRoleRequestDto);
+    }
+}

@@ -80,3 +80,14 @@ namespace MivoNix.Api.Client.Requests
 
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface IAircraftEndpoint
+    {
+        Task<ApiResult> Create(AircraftDto aircraftDto);
+        Task<ApiResult> Activate(AircraftDto aircraftDto);
+        Task<ApiResult<bool>> CheckActivation(string serialNumber);
+        Task<ApiResult> Delete(AircraftDto aircraftDto);
+    }
+}

@@ -30,3 +30,11 @@ namespace MivoNix.Api.Client.Requests
         }
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface IEquipmentEndpoint
+    {
+        Task<ApiResult<EquipmentDto>> Get();
+    }
+}

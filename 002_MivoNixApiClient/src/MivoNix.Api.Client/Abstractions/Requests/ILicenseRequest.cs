@@ -64,3 +64,13 @@ namespace MivoNix.Api.Client.Requests
         }
     }
 }
+
+namespace MivoNix.Api.Client.Abstractions.Requests
+{
+    public interface ILicenseRequest
+    {
+        Task<ApiResult<LicenseDto>> Create();
+        Task<ApiResult> Activate(LicenseKeyDto licenseKeyDto);
+        Task<ApiResult> Activate(LicenseUAVSerialDto licenseUAVSerialDto);
+    }
+}

@@ -1,0 +1,7 @@
+namespace MivoNix.Api.Client.Abstractions
+{
+    public interface IEntityIdProvider
+    {
+        string GenerateNewId();
+    }
+}
