@@ -122,9 +122,9 @@ namespace CursorOnTarget.Utility
                     Version = 2.0M,
                     Type = takMessage.CotEvent.Type,
                     Uid = takMessage.CotEvent.Uid,
-                    Time = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.SendTime).DateTime,
-                    Start = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.StartTime).DateTime,
-                    Stale = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.StaleTime).DateTime,
+                    Time = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.SendTime).UtcDateTime,
+                    Start = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.StartTime).UtcDateTime,
+                    Stale = DateTimeOffset.FromUnixTimeMilliseconds((long)takMessage.CotEvent.StaleTime).UtcDateTime,
                     How = takMessage.CotEvent.How,
                     Point = new Point
                     {

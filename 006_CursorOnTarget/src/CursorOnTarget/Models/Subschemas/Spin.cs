@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+
+namespace CursorOnTarget.Models.Subschemas;
+
+[XmlRoot("spin")]
+public class Spin
+{
+}

@@ -1,0 +1,8 @@
+namespace CursorOnTarget.Utility
+{
+    public enum SerializerType
+    {
+        XML,
+        ATAKProtoBuf
+    }
+}
