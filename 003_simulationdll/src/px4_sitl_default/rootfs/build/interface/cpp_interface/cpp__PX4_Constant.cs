@@ -1,6 +1,8 @@
 using Cpp;
 using System;
 using System.Runtime.InteropServices;
+using EWPType = Cpp.FCS_EWPType;
+using EWPSubType = Cpp.FCS_EWPSubType;
 
 namespace Cpp
 {
