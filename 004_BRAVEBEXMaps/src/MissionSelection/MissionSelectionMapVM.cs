@@ -15,7 +15,6 @@ using BRAVEBEX.Definitions.Elevation;
 using BRAVEBEX.Definitions.Geodesy;
 using BRAVEBEX.Definitions.General;
 using BRAVEBEX.Definitions.Workspace;
-using BRAVEBEX.ImageUtils.Ovehead;
 using BRAVEBEX.Maps.Abstractions;
 using BRAVEBEX.Maps.MapManagement.Services;
 using BRAVEBEX.Maps.MapManagement.Views;
@@ -105,9 +104,9 @@ namespace BRAVEBEX.Maps.MissionSelection
                 {
                     Owner = mission,
                     Geometry = new List<GeoPosition>(),
-                    Type = QSOverlayType.Ground,
-                    GeometryType = QSGeometryType.Picture,
-                    Surface = QSGraphicSurface.Screen,
+                    Type = QSOverlayType.PhotoLocation,
+                    GeometryType = QSGeometryType.TypePoint,
+                    Surface = QSGraphicSurface.SurfaceMap,
                     Width = 150,
                     Height = 100
                 };

@@ -6,11 +6,7 @@ using BRAVEBEX.Definitions.General;
 using BRAVEBEX.Definitions.Localization;
 using BRAVEBEX.Definitions.Tree;
 using BRAVEBEX.Maps.Abstractions.Viewing;
-using BRAVEBEX.Maps.Messaging;
-using BRAVEBEX.Maps.KMLDataSourceNS.Messaging;
 using BRAVEBEX.Missions.Elements;
-using BRAVEBEX.Missions.Elements.EventParameters;
-using BRAVEBEX.Missions.Elements.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -196,7 +192,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
                     elementType == ElementType.NoFlyZone))
                 return true;
 
-            if (geoType == QSGeoType.Line && elementType == ElementType.Corridor)
+            if (geoType == QSGeoType.Polyline && elementType == ElementType.Corridor)
                 return true;
 
             return false;

@@ -72,5 +72,7 @@ namespace BRAVEBEX.Maps.Extensions
         {
             return new MapPoint(geoPosition2D.Longitude, geoPosition2D.Latitude, SpatialReferences.Wgs84);
         }
+
+        public static Envelope ToEsriEnvelope(this Geo.Envelope geoEnvelope) => Geometries.QSGeometryEngine.ToEsriEnvelope(geoEnvelope);
     }
 }

@@ -12,7 +12,6 @@ using BRAVEBEX.Maps.Definitions;
 using BRAVEBEX.Maps.Abstractions.Graphics;
 using BRAVEBEX.Maps.Graphics;
 using BRAVEBEX.Definitions.Geodesy;
-using BRAVEBEX.Maps.Abstractions.Ogr;
 
 namespace BRAVEBEX.Maps.Geometries
 {

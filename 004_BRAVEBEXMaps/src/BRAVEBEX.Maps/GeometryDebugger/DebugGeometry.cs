@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using BRAVEBEX.Definitions.Geodesy;
 using Prism.Events;
 using BRAVEBEX.Definitions.Maps;
-using BRAVEBEX.Common.Utils;
 
 namespace BRAVEBEX.Maps.GeometryDebugger
 {

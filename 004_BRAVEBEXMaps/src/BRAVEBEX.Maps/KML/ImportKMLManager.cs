@@ -122,50 +122,50 @@ namespace BRAVEBEX.Maps.KML
                     case nameof(QSGeoType.Point):
                         graphicModel = new ShapeGraphicModel
                         {
-                            GeometryType = QSGeometryType.Point,
-                            Surface = QSGraphicSurface.MapAndScene,
-                            Type = QSOverlayType.Graphic,
+                            GeometryType = QSGeometryType.TypePoint,
+                            Surface = QSGraphicSurface.SurfaceMapAndScene,
+                            Type = QSOverlayType.SmartScratchPad,
                             Geometry = new List<GeoPosition>() { item.Coordinates.ElementAt(0) },
                             SymbolStyle = new QSSymbolStyle
                             {
-                                GeometryType = QSGeometryType.Point,
+                                GeometryType = QSGeometryType.TypePoint,
                                 Color = item.OutlineStyle.Color,
                                 Width = item.OutlineStyle.Width,
-                                Style = SymbolStyle.SimpleMarker,
+                                Style = SymbolStyle.Circle,
                             }
                         };
                         CreateKMLGraphic(graphicModel);
                         break;
-                    case nameof(QSGeoType.Path):
+                    case nameof(QSGeoType.Polyline):
                         graphicModel = new ShapeGraphicModel
                         {
-                            GeometryType = QSGeometryType.Polyline,
-                            Surface = QSGraphicSurface.MapAndScene,
-                            Type = QSOverlayType.Graphic,
+                            GeometryType = QSGeometryType.TypeLine,
+                            Surface = QSGraphicSurface.SurfaceMapAndScene,
+                            Type = QSOverlayType.SmartScratchPad,
                             Geometry = item.Coordinates,
                             SymbolStyle = new QSSymbolStyle
                             {
-                                GeometryType = QSGeometryType.Polyline,
+                                GeometryType = QSGeometryType.TypeLine,
                                 Color = item.OutlineStyle.Color,
                                 Width = item.OutlineStyle.Width,
-                                Style = SymbolStyle.SimpleLine
+                                Style = SymbolStyle.Solid
                             }
                         };
                         CreateKMLGraphic(graphicModel);
                         break;
-                    case nameof(QSGeoType.Area):
+                    case nameof(QSGeoType.Polygon):
                         graphicModel = new ShapeGraphicModel
                         {
-                            GeometryType = QSGeometryType.Polygon,
-                            Surface = QSGraphicSurface.MapAndScene,
-                            Type = QSOverlayType.Graphic,
+                            GeometryType = QSGeometryType.TypePolygon,
+                            Surface = QSGraphicSurface.SurfaceMapAndScene,
+                            Type = QSOverlayType.SmartScratchPad,
                             Geometry = item.Coordinates,
                             SymbolStyle = new QSSymbolStyle
                             {
-                                GeometryType = QSGeometryType.Polyline,
+                                GeometryType = QSGeometryType.TypeLine,
                                 Color = item.OutlineStyle.Color,
                                 Width = item.OutlineStyle.Width,
-                                Style = SymbolStyle.SimpleLine,
+                                Style = SymbolStyle.Solid,
                                 IsOutlineDefined = true,
                             }
                         };

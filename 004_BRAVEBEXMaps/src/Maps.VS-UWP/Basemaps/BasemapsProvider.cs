@@ -9,7 +9,7 @@ using BRAVEBEX.Maps.Basemaps;
 
 namespace BRAVEBEX.Maps.Basemaps
 {
-    internal class ArcGISBasemapsProvider
+    internal class ArcGISBasemapsProvider : IBasemapsProvider
     {
         private const string NovaMap = "Nova Map";
         public IReadOnlyCollection<BasemapDescriptor> GetBasemapDescriptors()
@@ -49,7 +49,7 @@ namespace BRAVEBEX.Maps.Basemaps
         }
     }
 
-    internal class OfflineBasemapsProvider
+    internal class OfflineBasemapsProvider : IBasemapsProvider
     {
         private readonly IFileSystem _fileSystem;
         private readonly string _directoryPath;
@@ -90,7 +90,7 @@ namespace BRAVEBEX.Maps.Basemaps
         }
     }
 
-    internal class BasemapsProvider
+    internal class BasemapsProvider : IBasemapsProvider
     {
         private readonly ArcGISBasemapsProvider _onlineBasemapsProvider;
         private readonly OfflineBasemapsProvider _offlineBasemapsProvider;

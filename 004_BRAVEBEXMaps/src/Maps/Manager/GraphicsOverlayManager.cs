@@ -143,7 +143,7 @@ namespace BRAVEBEX.Maps.Manager
             graphic.Attributes["Model"] = graphicModel;
             foreach (var item in graphicModel.Attributes)
             {
-                graphic.Attributes.Add(item);
+                graphic.Attributes.Add(item.Key, item.Value);
             }
         }
 

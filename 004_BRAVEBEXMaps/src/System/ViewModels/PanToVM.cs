@@ -18,7 +18,6 @@ using BRAVEBEX.Maps.Abstractions;
 using BRAVEBEX.Maps.Definitions;
 using BRAVEBEX.Icons;
 using BRAVEBEX.Common.UI.Position;
-using BRAVEBEX.Common.UI.Extensions;
 using System.Linq;
 using System.Threading.Tasks;
 

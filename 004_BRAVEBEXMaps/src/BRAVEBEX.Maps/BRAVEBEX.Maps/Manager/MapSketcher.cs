@@ -37,9 +37,9 @@ class MapSketcher : IMapSketcher
     {
         return geometryType switch
         {
-            QSGeometryType.Point => SketchCreationMode.Point,
-            QSGeometryType.Polygon => SketchCreationMode.Polygon,
-            QSGeometryType.Polyline => SketchCreationMode.Polyline,
+            QSGeometryType.TypePoint => SketchCreationMode.Point,
+            QSGeometryType.TypePolygon => SketchCreationMode.Polygon,
+            QSGeometryType.TypeLine => SketchCreationMode.Polyline,
             _ => SketchCreationMode.Polyline
         };
     }

@@ -1,6 +1,5 @@
 using log4net;
 using BRAVEBEX.Definitions.Geodesy;
-using BRAVEBEX.Maps.GDAL.VectorFeature;
 using BRAVEBEX.Maps.VectorFeatureNS.Definitions;
 using BRAVEBEX.Missions.Elements;
 using BRAVEBEX.Missions.Elements.KML;
@@ -90,7 +89,7 @@ namespace BRAVEBEX.Maps.KML
                                 LineString lstring = (LineString)placemark.Geometry;
                                 QSGeometry polyline = new QSGeometry
                                 {
-                                    Type = QSGeoType.Path,
+                                    Type = QSGeoType.Polyline,
                                     Name = placemark.Name != null ? placemark.Name.ToString() : "Unkown Name",
                                     Description = placemark.Description == null ? "No Description" : placemark.Description.Text.ToString(),
                                     OutlineStyle = GetColorFromStyleID(placemark.StyleUrl, false)
@@ -106,7 +105,7 @@ namespace BRAVEBEX.Maps.KML
                                 Polygon polygon = (Polygon)placemark.Geometry;
                                 QSGeometry area = new QSGeometry
                                 {
-                                    Type = QSGeoType.Area,
+                                    Type = QSGeoType.Polygon,
                                     Name = placemark.Name != null ? placemark.Name.ToString() : "No Name",
                                     Description = placemark.Description == null ? "No Description" : placemark.Description.Text.ToString(),
                                     OutlineStyle = GetColorFromStyleID(placemark.StyleUrl, false),

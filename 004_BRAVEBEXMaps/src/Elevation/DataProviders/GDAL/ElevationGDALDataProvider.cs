@@ -12,7 +12,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.GDAL
 		/// Returns the minimum and maximum elevation values in the loaded elevation file.
 		/// </summary>
 		/// <returns>(min, max)</returns>
-		(double, double) GetMinMaxElevation(IGDALFileContext context);
+		(double min, double max) GetMinMaxElevation(IGDALFileContext context);
 
 		/// <summary>
 		/// Returns the elevation at the provided location.
@@ -20,7 +20,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.GDAL
 		/// <param name="lat">Latitude of the location.</param>
 		/// <param name="lon">Longitude of the location.</param>
 		/// <returns>float - the calculated elevation, bool = if the calculation was successful</returns>
-		(float, bool) GetElevationGDAL(IGDALFileContext context, double lat, double lon);
+		(float elevation, bool isError) GetElevationGDAL(IGDALFileContext context, double lat, double lon);
 		
 		/// <summary>
 		/// Creates a Dataset object from a file.

@@ -28,6 +28,6 @@ namespace BRAVEBEX.Maps.Elevation
         bool RequiresInterpolationWithNTile(double lat, double lon);
         bool RequiresInterpolationWithETile(double lat, double lon);
         bool RequiresInterpolationWithNETile(double lat, double lon);
-        Task<(ElevationTileFileStatus, double)> FetchElevationAsync(TileId tileName, TileId tileNameN, TileId tileNameE, TileId tileNameNE, bool requiresN, bool requiresE, bool requiresNE, double lat, double lon);
+        Task<(ElevationTileFileStatus status, double elevation)> FetchElevationAsync(TileId tileName, TileId tileNameN, TileId tileNameE, TileId tileNameNE, bool requiresN, bool requiresE, bool requiresNE, double lat, double lon);
     }
 }

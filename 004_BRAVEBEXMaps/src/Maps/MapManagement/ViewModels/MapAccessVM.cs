@@ -2,7 +2,6 @@ using log4net;
 using Prism.Events;
 using BRAVEBEX.Definitions.General;
 using BRAVEBEX.Maps.Abstractions;
-using BRAVEBEX.Maps.Common.messages;
 using System.Runtime.CompilerServices;
 
 namespace BRAVEBEX.Maps.MapManagement.ViewModels;

@@ -369,7 +369,7 @@ namespace BRAVEBEX.Maps.Manager
 		{
 			RasterLayers ret = default(RasterLayers);
 
-			if (layer.NoDataValue != NoDataValue.NotSet)
+			if (layer.NoDataValue != NoDataValue.None)
 			{
 				double noDataValue = 0;
 				if (layer.NoDataValue == NoDataValue.White)

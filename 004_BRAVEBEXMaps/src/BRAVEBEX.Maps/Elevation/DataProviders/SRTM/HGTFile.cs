@@ -1,5 +1,4 @@
 using BRAVEBEX.Definitions.Geodesy;
-using BRAVEBEX.ImageUtils;
 using System.Collections.Generic;
 using System.IO;
 

@@ -23,7 +23,7 @@ using BRAVEBEX.Maps.Graphics;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
 using Image = System.Windows.Controls.Image;
-using Size = BRAVEBEX.Maps.Abstractions.Graphics.Size;
+using Grid = System.Windows.Controls.Grid;
 using Stretch = System.Windows.Media.Stretch;
 using System.Drawing;
 using System.IO;
@@ -41,7 +41,7 @@ namespace BRAVEBEX.Maps.Manager
         #endregion
 
         #region Private Helpers
-        private readonly string _userOverlayFolderPath = Definitions.General.QSDirectory.GetWorkspace(@"\Maps\Layer\GeoJson");
+        private readonly string _userOverlayFolderPath = BRAVEBEX.Definitions.General.QSDirectory.GetWorkspace(@"\Maps\Layer\GeoJson");
         private readonly string _userOverlayFileName = "overlay.geojson";
         #endregion
 

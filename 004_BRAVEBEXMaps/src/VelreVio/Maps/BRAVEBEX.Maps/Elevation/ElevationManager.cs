@@ -496,7 +496,7 @@ namespace BRAVEBEX.Maps.Elevation
                         (ElevationTileFileStatus result, double interpolatedElevation) = 
                             await _tiledElevationDataProvider.FetchElevationAsync(tileId, 
                             tileIdN, tileIdE, tileIdNE, requiresN, requiresE, requiresNE, lat, lon);
-                        if (result == ElevationTileFileStatus.OK)
+                        if (result == ElevationTileFileStatus.AVAILABLE)
                         {
                             resultElevationMsl = interpolatedElevation;
                             resultElevationSource = ElevationSourceType.SrtmFile;

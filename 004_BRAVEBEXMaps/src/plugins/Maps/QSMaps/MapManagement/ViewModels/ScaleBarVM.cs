@@ -244,7 +244,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
             
             string elevationString = "N/A";
 
-            if (elevationSource != BRAVEBEX.Maps.Elevation.Definitions.ElevationSourceType.NotFound)
+            if (elevationSource != BRAVEBEX.Maps.Elevation.Definitions.ElevationSourceType.Invalid)
             {
                 elevationString = GenericViews.Converter.LengthInMeterOrFeetIntToStringConverter.Convert((int)altiInInMeter);
             }
