@@ -88,6 +88,7 @@ namespace Esri.ArcGISRuntime.UI
       Left = 1,
       Middle = 2,
       Right = 3,
+      Unknown = 4,
     }
   }
 }

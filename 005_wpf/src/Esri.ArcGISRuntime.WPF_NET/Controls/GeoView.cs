@@ -30,6 +30,7 @@ using Esri.ArcGISRuntime.UI;
 using Microsoft.Win32;
 using RuntimeCoreNet;
 using RuntimeCoreNet.GeneratedWrappers;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
 
 namespace Esri.ArcGISRuntime.UI.Controls
 {

@@ -9,6 +9,7 @@ using System.Windows.Shapes;
 
 namespace Esri.ArcGISRuntime.UI.Controls
 {
+    using Grid = System.Windows.Controls.Grid;
     /// <summary>
     /// Represents a lightweight overlay onto a GeoView
     ///  <para>

@@ -15,6 +15,7 @@ using Esri.ArcGISRuntime.Symbology;
 using Esri.ArcGISRuntime.UI;
 using Esri.ArcGISRuntime.UI.Controls;
 using Point = System.Windows.Point;
+using HorizontalAlignment = System.Windows.HorizontalAlignment;
 
 namespace Esri.ArcGISRuntime.UI.Controls
 {

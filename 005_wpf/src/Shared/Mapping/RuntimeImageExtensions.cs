@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Esri.ArcGISRuntime.Internal;
 using Esri.ArcGISRuntime.UI;
 
-namespace Esri.ArcGISRuntime.Mapping
+namespace Esri.ArcGISRuntime.UI
 {
     /// <summary>
     /// Provides convenience extension methods to integrate RuntimeImage with popular value types.
