@@ -374,8 +374,8 @@ namespace BRAVEBEX.Maps.Manager
                 OutlineWidth = model.OutlineWidth,
                 FontWeight = model.FontWeight switch
                 {
-                    Abstractions.Graphics.FontWeight.Normal => Esri.ArcGISRuntime.Symbology.FontWeight.Bold,
-                    Abstractions.Graphics.FontWeight.Bold => Esri.ArcGISRuntime.Symbology.FontWeight.Normal,
+                    Abstractions.Graphics.FontWeight.Normal => Esri.ArcGISRuntime.Symbology.FontWeight.Normal,
+                    Abstractions.Graphics.FontWeight.Bold => Esri.ArcGISRuntime.Symbology.FontWeight.Bold,
                     _ => Esri.ArcGISRuntime.Symbology.FontWeight.Bold
                 }
             };

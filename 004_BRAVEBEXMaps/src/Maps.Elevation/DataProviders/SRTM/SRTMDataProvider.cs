@@ -6,10 +6,13 @@ using System.Threading.Tasks;
 using GenericViews.Dialogs;
 using log4net;
 using BRAVEBEX.Definitions.Web;
+using BRAVEBEX.Definitions.Elevation;
+using Prism.Events;
 
 namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 	internal class SRTMDataProvider : ITiledElevationDataProvider {
 		private readonly IHttpClient _httpClient;
+		private readonly IEventAggregator _eventAggregator;
 		private static readonly ILog log = LogManager.GetLogger(typeof(SRTMDataProvider));
 
 		public LocalElevationFiles LocalElevationFiles { get; private set; }
@@ -25,9 +28,10 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 
 		public string Url => "https://lpdaac.usgs.gov/products/srtmgl1v003/";
 
-		public SRTMDataProvider(ElevationSettings settings, SRTMChecksumValidator srtmChecksumValidator, IMessageBoxService messageBoxService, IHttpClient httpClient)
+		public SRTMDataProvider(ElevationSettings settings, SRTMChecksumValidator srtmChecksumValidator, IMessageBoxService messageBoxService, IHttpClient httpClient, IEventAggregator eventAggregator)
 		{
 			_httpClient = httpClient;
+			_eventAggregator = eventAggregator;
 			LocalElevationFiles = new LocalElevationFiles(settings.DefaultDemDirectory);
 			SRTMFileHandler = new SRTMFileHandler(settings.DefaultDemDirectory, srtmChecksumValidator);
 			TileDownloader = new TileDownloader(LocalElevationFiles, srtmChecksumValidator, messageBoxService, httpClient);
@@ -51,6 +55,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 		private void OnFileLoaded(string arg1, string arg2)
 		{
 			FileLoaded?.Invoke(arg1, arg2);
+			_eventAggregator.GetEvent<TileDownloadStatusChangedEvent>().Publish((arg1, System.Enum.Parse<TileDownloadStatus>(arg2), arg2 is "Waiting" or "Downloading" ? 0 : 1));
 		}
 
 		public TileId[] DetermineRequiredTileFiles(double lonLeft, double lonRight, double latUp, double latDown)
@@ -104,7 +109,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 		public (ElevationTileFileStatus status, double elevation) FetchElevation(TileId tileId, TileId tileIdN, TileId tileIdE, TileId tileIdNE, double lat, double lon)
 		{
 			var status = (ElevationTileFileStatus.NOT_FOUND, 0.0);
-			if(IsKnownSRTM((int)lat, (int)lon)) {
+			if(IsKnownSRTM((int)System.Math.Floor(lat), (int)System.Math.Floor(lon))) {
 				string tileName = tileId.ToTileName();
 				string tileNameN = tileIdN.ToTileName();
 				string tileNameE = tileIdE.ToTileName();

@@ -135,8 +135,8 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 			var width = GetWidthOfGridInDegree(lonLeft, lonRight);
 			var height = GetHeightOfGridInDegree(latDown, latUp);
 
-			var startLat = (int)latDown;
-			var startLon = (int)lonLeft;
+			var startLat = (int)Math.Floor(latDown);
+			var startLon = (int)Math.Floor(lonLeft);
 			var tileFileList = new List<TileId>();
 			for(var i = startLat; i < startLat + height; i++)
 			{

@@ -161,6 +161,7 @@ namespace BRAVEBEX.Maps.Elevation
             {
                 if (_userTifFiles.Remove(file))
                 {
+                    _eventAggregator.GetEvent<CustomElevationFileRemoved>()?.Publish(file.FilePath);
                     _eventAggregator.GetEvent<ElevationDataChanged>()?.Publish();
                     OnPropertyChanged(nameof(UserFiles));
 
@@ -481,10 +482,10 @@ namespace BRAVEBEX.Maps.Elevation
                                 //Check if tiles are already downloaded or already have pending tasks to download them.
                                 (bool allDownloaded, bool needsN, bool needsE, bool needsNE) = 
                                     await CheckForRequiredTilesAndIfFilesExistLocally(lat, lon, tileId, tileIdN, tileIdE, tileIdNE);
-
+                                areAllDownloaded = allDownloaded;
                                 if (!allDownloaded)
                                 { 
-                                    allDownloaded = await DownloadTiles(tileId, tileIdN, tileIdE, tileIdNE, needsN, needsE, needsNE, cancelToken);
+                                    areAllDownloaded = await DownloadTiles(tileId, tileIdN, tileIdE, tileIdNE, needsN, needsE, needsNE, cancelToken);
                                 }
                             });
                         }
@@ -543,7 +544,7 @@ namespace BRAVEBEX.Maps.Elevation
                 try
                 {
                     TileId[] tileIds = _tiledElevationDataProvider.DetermineRequiredTileFiles(
-                        geoExtent.LonMin, geoExtent.LonMax, geoExtent.LatMin, geoExtent.LatMax);
+                        geoExtent.LonMin, geoExtent.LonMax, geoExtent.LatMax, geoExtent.LatMin);
 
                     await _tiledElevationDataProvider.DownloadTilesIfNotYetDownloadedAsync(tileIds);
                 }

@@ -172,7 +172,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
 			{
 				if (result == GenericViews.GenericMessageBox.QSMessageBoxResult.Yes)
 				{
-					_elevationManager.MoveFileToRecycleBin(file);
+					_elevationManager.MoveFileToRecycleBin(_elevationManager.UserFiles.First(f => f.FilePath == file.FilePath));
 				}
 			});
 		}
