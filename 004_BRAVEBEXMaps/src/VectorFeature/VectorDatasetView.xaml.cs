@@ -25,5 +25,11 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
         {
             InitializeComponent();
         }
+
+        private void DatasetTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (DataContext is VectorDatasetVM model && model.SelectedDataset != null)
+                model.VectorDatasetManager.SelectItem(model.SelectedDataset, e.NewValue as ITreeItemVM);
+        }
     }
 }

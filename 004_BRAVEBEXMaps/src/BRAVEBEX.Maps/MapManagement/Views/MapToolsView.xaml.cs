@@ -11,5 +11,11 @@ namespace BRAVEBEX.Maps.MapManagement.Views
 		{
 			InitializeComponent();
 		}
+
+		private void OnMapModeButtonClick(object sender, System.Windows.RoutedEventArgs e)
+		{
+			if(DataContext is ViewModels.MapToolsVM model)
+				model.MapModeSelector.ToggleMapMode();
+		}
 	}
 }

@@ -23,5 +23,11 @@ namespace BRAVEBEX.Maps.MapManagement.Views
 			if(DataContext is MapUserOverlayVM model)
 				model.Init();
 		}
+
+		private void LayerListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if(DataContext is MapUserOverlayVM model)
+				model.OnSelectionChanged();
+		}
 	}
 }
