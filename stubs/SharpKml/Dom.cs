@@ -32,6 +32,12 @@ namespace SharpKml.Dom
 
 	public abstract class Feature : KmlObject
 	{
+		private readonly List<StyleSelector> _styles = new();
+
+		public IEnumerable<StyleSelector> Styles => _styles;
+
+		public void AddStyle(StyleSelector style) => _styles.Add(style);
+
 		public string? Name { get; set; }
 		public Description? Description { get; set; }
 		public Uri? StyleUrl { get; set; }
@@ -48,11 +54,6 @@ namespace SharpKml.Dom
 
 	public class Document : Container
 	{
-		private readonly List<StyleSelector> _styles = new();
-
-		public IEnumerable<StyleSelector> Styles => _styles;
-
-		public void AddStyle(StyleSelector style) => _styles.Add(style);
 	}
 
 	public class Folder : Container

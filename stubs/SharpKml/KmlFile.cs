@@ -64,9 +64,8 @@ namespace SharpKml.Engine
 			var children = element switch
 			{
 				Kml kml => new Element?[] { kml.Feature },
-				Document document => document.Styles.Concat<Element?>(document.Features),
-				Container container => container.Features,
-				Placemark placemark => new Element?[] { placemark.Geometry },
+				Container container => container.Styles.Concat<Element?>(container.Features),
+				Placemark placemark => placemark.Styles.Append<Element?>(placemark.Geometry),
 				Polygon polygon => new Element?[] { polygon.OuterBoundary?.LinearRing },
 				Style style => new Element?[] { style.Icon, style.Line, style.Polygon },
 				_ => Enumerable.Empty<Element?>()
@@ -83,7 +82,7 @@ namespace SharpKml.Engine
 		private static XElement Write(Element element) => element switch
 		{
 			Kml kml => new XElement(Ns + "kml", kml.Feature == null ? null : Write(kml.Feature)),
-			Document document => WriteFeature("Document", document, document.Styles.Select(Write), document.Features.Select(Write)),
+			Document document => WriteFeature("Document", document, document.Features.Select(Write)),
 			Folder folder => WriteFeature("Folder", folder, folder.Features.Select(Write)),
 			Placemark placemark => WriteFeature("Placemark", placemark, placemark.Geometry == null ? null : Write(placemark.Geometry)),
 			Point point => WriteObject("Point", point, WriteAltitudeMode(point), Text("coordinates", point.Coordinate == null ? null : WriteVector(point.Coordinate))),
@@ -105,7 +104,7 @@ namespace SharpKml.Engine
 
 		private static XElement WriteFeature(string name, Feature feature, params object?[] content) =>
 			WriteObject(name, feature, Text("name", feature.Name), Text("description", feature.Description?.Text),
-				Text("styleUrl", feature.StyleUrl?.OriginalString), content);
+				Text("styleUrl", feature.StyleUrl?.OriginalString), feature.Styles.Select(Write), content);
 
 		private static XElement? Text(string name, string? value) => value == null ? null : new XElement(Ns + name, value);
 
@@ -133,8 +132,6 @@ namespace SharpKml.Engine
 			if (x.Name == Ns + "Document")
 			{
 				var document = new Document();
-				foreach (var style in x.Elements(Ns + "Style"))
-					document.AddStyle(ReadStyle(style));
 				AddFeatures(document, x);
 				feature = document;
 			}
@@ -153,6 +150,8 @@ namespace SharpKml.Engine
 			{
 				return null;
 			}
+			foreach (var style in x.Elements(Ns + "Style"))
+				feature.AddStyle(ReadStyle(style));
 			feature.Id = (string?)x.Attribute("id");
 			feature.Name = (string?)x.Element(Ns + "name");
 			var description = (string?)x.Element(Ns + "description");

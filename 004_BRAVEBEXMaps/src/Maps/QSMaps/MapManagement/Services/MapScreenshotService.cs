@@ -94,7 +94,7 @@ namespace BRAVEBEX.Maps.MapManagement.Services
                             int screenShotHeight = 200;
                             int screenShotWidth = (int)(screenShotHeight * aspectRatio);
 
-                            var resizedBitmapImage = bitmap.Resize(new SKImageInfo(screenShotWidth, screenShotHeight), SKFilterQuality.High);
+                            var resizedBitmapImage = bitmap.Resize(new SKImageInfo(screenShotWidth, screenShotHeight), new SKSamplingOptions(SKCubicResampler.Mitchell));
                             resizedBitmapImage.SetImmutable();
 
                             var resizedImage = SKImage.FromBitmap(resizedBitmapImage);
