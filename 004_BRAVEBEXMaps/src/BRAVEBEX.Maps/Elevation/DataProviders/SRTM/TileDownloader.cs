@@ -71,7 +71,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 
 			(DownloadStatus statusCode, string error) result = await _httpClient.DownloadFile(downloadFile, tempFile, token);
 
-			if (result.statusCode == DownloadStatus.Error)
+			if (result.statusCode == DownloadStatus.ERROR)
 			{
 				var msg = $"Downloading file {srtmFile} failed. " + result.error;
 				_messageBoxService.Notify(QSMessageBoxType.Error, msg);

@@ -729,7 +729,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
 				}
 			
 			int index = treeItemVM.Parent is not null
-				? treeItemVM.Parent.Children.IndexOf(treeItemVM)
+				? treeItemVM.Parent.ChildItems.IndexOf(treeItemVM)
 				: tree.Items.ToList().IndexOf(treeItemVM);
 			
 			return Language.Unnamed + " " + index;

@@ -540,7 +540,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 
             _eventAggregator
 				.GetEvent<TileDownloadStatusChangedEvent>()
-				?.Publish((tileName, TileDownloadStatus.DOWNLOADING, 0));
+				?.Publish((tileName, TileDownloadStatus.Downloading, 0));
 
 			string urlStr = _remoteDirPath + tileName + _tileFileExtensionPacked;
 
@@ -627,14 +627,14 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 
                 _eventAggregator
 					.GetEvent<TileDownloadStatusChangedEvent>()
-					?.Publish((tileName, TileDownloadStatus.FINISHED, 1));
+					?.Publish((tileName, TileDownloadStatus.Downloaded, 1));
             }
 			else
 			{
 				_log.Error(errorMsg);
 				_eventAggregator
 					.GetEvent<TileDownloadStatusChangedEvent>()
-					?.Publish((tileName, downloadStatus == DownloadStatus.CANCELLED ? TileDownloadStatus.CANCELLED : TileDownloadStatus.ERROR, 1));
+					?.Publish((tileName, downloadStatus == DownloadStatus.CANCELLED ? TileDownloadStatus.Cancelled : TileDownloadStatus.Error, 1));
             }
 			
 			if (_downloadingTileIds.Contains(tileId))

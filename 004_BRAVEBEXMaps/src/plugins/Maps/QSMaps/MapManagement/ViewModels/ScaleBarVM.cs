@@ -92,7 +92,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
         {
             switch (inputEventType)
             {
-                case InputEventType.ShortClick:
+                case InputEventType.SingleClick:
                     OnShortClick(point);
                     break;
             }

@@ -1,0 +1,12 @@
+namespace BRAVEBEX.Definitions.Infrastructure
+{
+    public interface IInternetAvailabilityService
+    {
+        bool IsAvailable { get; }
+    }
+
+    public interface IOperatingSystemAccessService
+    {
+        void MoveToRecycleBin(string filePath);
+    }
+}

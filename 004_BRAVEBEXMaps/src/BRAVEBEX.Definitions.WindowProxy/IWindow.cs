@@ -1,0 +1,11 @@
+namespace BRAVEBEX.Definitions.WindowProxy
+{
+    public interface IWindow
+    {
+        double ActualWidth { get; }
+    }
+
+    public interface IMainWindow : IWindow
+    {
+    }
+}
