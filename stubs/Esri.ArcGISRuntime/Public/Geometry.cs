@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 
 namespace Esri.ArcGISRuntime.Geometry
@@ -30,7 +31,9 @@ namespace Esri.ArcGISRuntime.Geometry
         public abstract bool IsEmpty { get; }
         public virtual Envelope Extent => Envelope.Around(Points, SpatialReference);
         internal abstract IEnumerable<MapPoint> Points { get; }
-        public string ToJson() => "{\"geometryType\":\"" + GeometryType + "\",\"points\":[" + string.Join(",", Points.Select(p => "[" + p.X + "," + p.Y + "]")) + "]}";
+        public virtual string ToJson() => "{\"points\":[" + string.Join(",", Points.Select(p => "[" + Json(p.X) + "," + Json(p.Y) + "]")) + "]" + JsonReference + "}";
+        internal string JsonReference => SpatialReference == null ? "" : ",\"spatialReference\":{\"wkid\":" + SpatialReference.Wkid + "}";
+        internal static string Json(double value) => double.IsNaN(value) || double.IsInfinity(value) ? "null" : value.ToString("R", CultureInfo.InvariantCulture);
     }
 
     public partial class MapPoint : Geometry
@@ -67,6 +70,7 @@ namespace Esri.ArcGISRuntime.Geometry
         public override GeometryType GeometryType => GeometryType.Envelope;
         public override bool IsEmpty => double.IsNaN(XMin) || double.IsNaN(YMin);
         public override Envelope Extent => this;
+        public override string ToJson() => "{\"xmin\":" + Json(XMin) + ",\"ymin\":" + Json(YMin) + ",\"xmax\":" + Json(XMax) + ",\"ymax\":" + Json(YMax) + JsonReference + "}";
         internal override IEnumerable<MapPoint> Points => new[] { new MapPoint(XMin, YMin, SpatialReference), new MapPoint(XMax, YMax, SpatialReference) };
 
         internal static Envelope Around(IEnumerable<MapPoint> points, SpatialReference spatialReference)

@@ -17,7 +17,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
         public Scene Scene { get; set; }
         public Camera Camera { get; private set; }
-        public AtmosphereEffect AtmosphereEffect { get; set; } = AtmosphereEffect.HorizonOnly;
+        public AtmosphereEffect AtmosphereEffect { get; set; }
         public SceneViewInteractionOptions InteractionOptions { get; set; } = new SceneViewInteractionOptions();
 
         public void SetViewpointCamera(Camera camera) => Camera = camera;

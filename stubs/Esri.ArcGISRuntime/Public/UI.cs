@@ -139,7 +139,7 @@ namespace Esri.ArcGISRuntime.UI
 
     public partial class SelectionProperties
     {
-        public Color Color { get; set; } = Color.Cyan;
+        public Color Color { get; set; }
     }
 
     public partial class ViewLabelProperties { }
@@ -162,7 +162,7 @@ namespace Esri.ArcGISRuntime.UI
         private readonly Dictionary<long, Symbol> _lineSymbols = new Dictionary<long, Symbol>(), _textSymbols = new Dictionary<long, Symbol>();
         public bool IsLabelVisible { get; set; } = true;
         public bool IsVisible { get; set; } = true;
-        public long LevelCount { get; protected set; }
+        public long LevelCount { get; }
         public GridLabelPosition LabelPosition { get; set; }
         public void SetLineSymbol(long level, Symbol lineSymbol) => _lineSymbols[level] = lineSymbol;
         public void SetTextSymbol(long level, Symbol textSymbol) => _textSymbols[level] = textSymbol;
@@ -170,14 +170,10 @@ namespace Esri.ArcGISRuntime.UI
 
     public partial class LatitudeLongitudeGrid : Grid
     {
-        public LatitudeLongitudeGrid() { LevelCount = 6; }
         public LatitudeLongitudeGridLabelFormat LabelFormat { get; set; }
     }
 
-    public partial class MgrsGrid : Grid
-    {
-        public MgrsGrid() { LevelCount = 6; }
-    }
+    public partial class MgrsGrid : Grid { }
 
     public partial class MapViewInteractionOptions
     {
