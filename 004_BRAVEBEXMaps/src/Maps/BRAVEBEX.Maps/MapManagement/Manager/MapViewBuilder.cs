@@ -1,5 +1,4 @@
 using System.Drawing;
-using Esri.ArcGISRuntime.Location;
 using Esri.ArcGISRuntime.Mapping;
 using Esri.ArcGISRuntime.RealTime;
 using Esri.ArcGISRuntime.Symbology;
