@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The program composes the maps module from its internal classes.
+[assembly: InternalsVisibleTo("BRAVEBEX.App")]
