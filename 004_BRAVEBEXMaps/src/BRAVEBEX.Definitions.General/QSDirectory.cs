@@ -6,7 +6,7 @@ namespace BRAVEBEX.Definitions.General
     public static class QSDirectory
     {
         /// <summary>Root of the user's BRAVEBEX workspace (in the user's documents).</summary>
-        public static string WorkspaceRoot =>
+        static string WorkspaceRoot =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "BRAVEBEX", "Workspace");
 
         /// <summary>

@@ -5,9 +5,9 @@ namespace BRAVEBEX.Definitions.Geodesy
     /// <summary>Geodesy on the WGS84 ellipsoid (Vincenty's inverse and direct formulae).</summary>
     public static class GeoMaths
     {
-        public const double SemiMajorAxis = 6378137.0;
-        public const double Flattening = 1 / 298.257223563;
-        public const double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
+        internal const double SemiMajorAxis = 6378137.0;
+        internal const double Flattening = 1 / 298.257223563;
+        internal const double SemiMinorAxis = SemiMajorAxis * (1 - Flattening);
         const double MeanEarthRadius = 6371008.8;
 
         public static bool AreCoordinatesValid(double latitude, double longitude) =>

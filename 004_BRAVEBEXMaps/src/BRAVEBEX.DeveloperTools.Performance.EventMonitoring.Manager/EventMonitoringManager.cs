@@ -1,26 +1,19 @@
-using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Diagnostics;
 using BRAVEBEX.DeveloperTools.Performance.EventMonitoring.Definitions;
 using log4net;
 
 namespace BRAVEBEX.DeveloperTools.Performance.EventMonitoring.Manager
 {
-    /// <summary>Keeps the recorded events with the time since the program started.</summary>
+    /// <summary>Logs recorded events with the time since the program started.</summary>
     public static class EventMonitoringManager
     {
         static readonly ILog log = LogManager.GetLogger(typeof(EventMonitoringManager));
-        static readonly ConcurrentQueue<(EventEntry Entry, string EventName, bool IsStart, TimeSpan SinceStart)> _entries = new();
-
-        public static IReadOnlyCollection<(EventEntry Entry, string EventName, bool IsStart, TimeSpan SinceStart)> Entries => _entries;
 
         /// <param name="isStart">Whether the event starts (true) or ends (false) the named activity.</param>
         public static void RecordEntry(EventEntry entry, string eventName, bool isStart)
         {
             var sinceStart = entry.Time - Process.GetCurrentProcess().StartTime;
-            _entries.Enqueue((entry, eventName, isStart, sinceStart));
-            log.Debug($"{entry.Category}/{entry.Source}: {eventName} {(isStart ? "started" : "done")} after {sinceStart.TotalMilliseconds:0} ms");
+            log.Info($"{entry.Category}/{entry.Source}: {eventName} {(isStart ? "started" : "done")} after {sinceStart.TotalMilliseconds:0} ms");
         }
     }
 }
