@@ -49,7 +49,7 @@ namespace BRAVEBEX.Maps.Basemaps
         }
     }
 
-    internal class OfflineBasemapsProvider : IBasemapsProvider
+    internal class OfflineBasemapsProvider
     {
         private readonly IFileSystem _fileSystem;
         private readonly string _directoryPath;
@@ -90,7 +90,7 @@ namespace BRAVEBEX.Maps.Basemaps
         }
     }
 
-    internal class BasemapsProvider : IBasemapsProvider
+    internal class BasemapsProvider
     {
         private readonly ArcGISBasemapsProvider _onlineBasemapsProvider;
         private readonly OfflineBasemapsProvider _offlineBasemapsProvider;
