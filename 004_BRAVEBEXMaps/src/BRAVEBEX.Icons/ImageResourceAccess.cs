@@ -13,7 +13,7 @@ namespace BRAVEBEX.Icons
 
     /// <summary>
     /// Icons are PNG files in Icons\&lt;Category&gt;\&lt;name&gt;.png beside the program.
-    /// An icon without a file is drawn as a plain round marker so that whatever shows it still works.
+    /// An icon without a file is drawn as a plain round marker, coloured by its name, so that whatever shows it still works.
     /// </summary>
     public class ImageResourceAccess : IImageResourceAccessor
     {
@@ -26,7 +26,7 @@ namespace BRAVEBEX.Icons
             int dot = iconName.IndexOf('.');
             string file = dot < 0 ? Path.Combine(IconDirectory, iconName + ".png")
                 : Path.Combine(IconDirectory, iconName[..dot], iconName[(dot + 1)..] + ".png");
-            byte[] png = File.Exists(file) ? File.ReadAllBytes(file) : DrawMarker(size > 0 ? size : 32);
+            byte[] png = File.Exists(file) ? File.ReadAllBytes(file) : DrawMarker(iconName, size > 0 ? size : 32);
 
             var image = new BitmapImage();
             image.BeginInit();
@@ -41,10 +41,15 @@ namespace BRAVEBEX.Icons
             return image;
         }
 
-        static byte[] DrawMarker(int size)
+        static byte[] DrawMarker(string iconName, int size)
         {
+            int hash = 0;
+            foreach (char c in iconName)
+            {
+                hash = hash * 31 + c;
+            }
             using var surface = SKSurface.Create(new SKImageInfo(size, size));
-            using var fill = new SKPaint { Color = new SKColor(0x1E, 0x88, 0xE5), IsAntialias = true };
+            using var fill = new SKPaint { Color = SKColor.FromHsv(Math.Abs(hash % 360), 80, 90), IsAntialias = true };
             using var outline = new SKPaint { Color = SKColors.White, IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeWidth = Math.Max(1, size / 10f) };
             surface.Canvas.Clear(SKColors.Transparent);
             surface.Canvas.DrawCircle(size / 2f, size / 2f, size * 0.4f, fill);
