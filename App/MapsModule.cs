@@ -78,7 +78,7 @@ namespace BRAVEBEX.App
                 CustomDemDirectory = QSDirectory.GetWorkspace(@"\Elevation\Custom")
             };
             ITiledElevationDataProvider tileProvider = useSrtm
-                ? new SRTMDataProvider(elevationSettings, new SRTMChecksumValidator(), messageBox, httpClient)
+                ? new SRTMDataProvider(elevationSettings, new SRTMChecksumValidator(), messageBox, httpClient, eventAggregator)
                 : new AlosDataProvider(elevationSettings, new AlosTileVerifier(), eventAggregator, messageBox, httpClient, fileSystem);
             var gdalProvider = new GDALDataProvider(new GDALOptions(), fileSystem);
             _elevationManager = new ElevationManager(elevationSettings, tileProvider, gdalProvider, eventAggregator,
