@@ -25,9 +25,9 @@ namespace BRAVEBEX.Maps.MapManagement.Views
 					//можно выбирать как SelectedValuePath, так и индекс конкретного элемента
 					int selectedIndex = model.InitializeBasemaps();
 					BasemapListBox.SelectionChanged -= ListBox_SelectionChanged;
-					BasemapListBox.SelectedIndex = selectedIndex;
+					BasemapListBox.SelectedItem = model.SelectedBasemapDescriptor;
 					BasemapListBox.SelectionChanged += ListBox_SelectionChanged;
-					model.OnBasemapSelectedByUser(model.BasemapDescriptors[selectedIndex]);
+					model.OnBasemapSelectedByUser(model.SelectedBasemapDescriptor);
 					_initialized = true;
 				}
 				else if(e.AddedItems.Count > 0)
