@@ -72,14 +72,23 @@ namespace BRAVEBEX.App
                 MainWindow = _maps.Window;
                 _maps.Window.Closing += (_, _) => _maps.SaveLastMapPosition();
                 _maps.Window.Show();
-
-                await _maps.Init();
             }
             catch (Exception ex)
             {
                 log.Error("Start failed", ex);
                 MessageBox.Show(ex.Message, "BRAVEBEX", MessageBoxButton.OK, MessageBoxImage.Error);
                 Shutdown(1);
+                return;
+            }
+
+            try
+            {
+                await _maps.Init();
+            }
+            catch (Exception ex)
+            {
+                log.Error("Loading the maps failed", ex);
+                MessageBox.Show(_maps.Window, ex.Message, "BRAVEBEX", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 
