@@ -25,5 +25,11 @@ namespace BRAVEBEX.Maps.MapManagement.Views
 			if(DataContext != null)
 				(DataContext as MapExportVM).MaybeShowMapOverlays();
 		}
+
+		private void LodComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			if(DataContext is MapExportVM model && sender is ComboBox comboBox && comboBox.SelectedIndex >= 0)
+				model.ExportModel.MaxLODIndex = comboBox.SelectedIndex;
+		}
 	}
 }
