@@ -1,7 +1,9 @@
 using System.IO.Abstractions;
 using BRAVEBEX.Definitions.Elevation;
 using BRAVEBEX.Definitions.Files;
+using BRAVEBEX.Definitions.General;
 using BRAVEBEX.Definitions.Geodesy;
+using BRAVEBEX.Definitions.Infrastructure;
 using BRAVEBEX.Definitions.Maps;
 using BRAVEBEX.Definitions.Options;
 using BRAVEBEX.Definitions.Web;
@@ -38,7 +40,7 @@ public class ElevationTests : IDisposable
 
     ElevationManager Manager(ITiledElevationDataProvider tiles, IMapsUserSettings? userSettings = null) =>
         new(_settings, tiles, new GDALDataProvider(new GDALOptions(), _fs), _events, userSettings!, _fs, null!,
-            new FilePath(), null!, new ElevationTileProviderVM());
+            new FilePath(), new Online(), new ElevationTileProviderVM());
 
     static string[] Names(IEnumerable<TileId> tiles) => tiles.Select(t => t.ToTileName()).Order().ToArray();
 
@@ -55,6 +57,14 @@ public class ElevationTests : IDisposable
             for (int col = 0; col < 4; col++)
                 data[row * 4 + col] = (short)(100 + 10 * col + 100 * (3 - row));
         return TestFiles.Tiff16(4, 4, data);
+    }
+
+    static byte[] LZip(byte[] content)
+    {
+        var packed = new MemoryStream();
+        using (var lzip = new LZipStream(packed, CompressionMode.Compress))
+            lzip.Write(content);
+        return packed.ToArray();
     }
 
     [Fact]
@@ -74,10 +84,7 @@ public class ElevationTests : IDisposable
     public async Task DownloadTilesForAnArea_FetchesUnpacksVerifiesAndStoresEachTile()
     {
         byte[] tile = AlosTile();
-        var packed = new MemoryStream();
-        using (var lzip = new LZipStream(packed, CompressionMode.Compress))
-            lzip.Write(tile);
-        byte[] packedTile = packed.ToArray();
+        byte[] packedTile = LZip(tile);
         // the area's tiles plus their N/E/NE neighbours; one neighbour arrives corrupt
         string[] expected = Grid(46, 49, 8, 10);
         foreach (string name in expected)
@@ -138,6 +145,29 @@ public class ElevationTests : IDisposable
     }
 
     [Fact]
+    public async Task QueryElevation_FromAWorkerThread_DownloadsTheMissingTileAndAnswersFromIt()
+    {
+        byte[] tile = AlosTile();
+        foreach (string name in Grid(47, 48, 8, 9))
+            AlosMD5.TileNameToHash[name] = TestFiles.Md5(tile);
+        byte[] packedTile = LZip(tile);
+        using var server = new TileServer(name => packedTile);
+        AlosTileNames.ServerDirectory = server.Url;
+        var manager = Manager(Alos(new QSHttpClient()));
+        // as at the program's start, the UI thread (here the test's) asks for the dispatcher first
+        var context = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+        _ = QSDispatcher.MainDispatcher;
+        SynchronizationContext.SetSynchronizationContext(context);
+
+        var (elevation, source) = await Task.Run(() => manager.QueryElevation(47.3, 8.6));
+        await Task.WhenAll(manager.PendingTileDownloads.Select(p => p.Item2));
+
+        Assert.Equal(ElevationSourceType.SrtmFile, source);
+        Assert.Equal(244, elevation, 6);
+    }
+
+    [Fact]
     public void TileChecksums_AcceptTheGoodTileAndRejectACorruptOne()
     {
         byte[] good = [1, 2, 3, 4];
@@ -171,6 +201,11 @@ public class ElevationTests : IDisposable
 
         Assert.Equal(ElevationSourceType.CustomDEMFile, source);
         Assert.Equal(1000 + 2 * 4 + 2, elevation);
+    }
+
+    sealed class Online : IInternetAvailabilityService
+    {
+        public bool IsAvailable => true;
     }
 
     sealed class UserSettings : IMapsUserSettings
