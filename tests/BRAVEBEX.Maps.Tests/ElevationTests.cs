@@ -1,4 +1,5 @@
 using System.IO.Abstractions;
+using System.IO.Compression;
 using BRAVEBEX.Definitions.Elevation;
 using BRAVEBEX.Definitions.Files;
 using BRAVEBEX.Definitions.General;
@@ -14,7 +15,6 @@ using BRAVEBEX.Maps.Elevation.DataProviders.GDAL;
 using BRAVEBEX.Maps.Elevation.DataProviders.SRTM;
 using BRAVEBEX.Maps.Elevation.Definitions;
 using Prism.Events;
-using SharpCompress.Compressors;
 using SharpCompress.Compressors.LZMA;
 using Xunit;
 
@@ -62,7 +62,7 @@ public class ElevationTests : IDisposable
     static byte[] LZip(byte[] content)
     {
         var packed = new MemoryStream();
-        using (var lzip = new LZipStream(packed, CompressionMode.Compress))
+        using (var lzip = new LZipStream(packed, SharpCompress.Compressors.CompressionMode.Compress))
             lzip.Write(content);
         return packed.ToArray();
     }
@@ -105,6 +105,31 @@ public class ElevationTests : IDisposable
         Assert.Equal(tile, File.ReadAllBytes(Path.Combine(_settings.DefaultDemDirectory, "N47E009.tif")));
         Assert.Equal(expected.Select(n => (n, n == "N49E010" ? TileDownloadStatus.Error : TileDownloadStatus.Downloaded)),
             finished.OrderBy(f => f.Item1));
+    }
+
+    [Fact]
+    public async Task SrtmTileDownload_FromTheTileMap_StoresTheTileAndReportsItsStatus()
+    {
+        byte[] hgt = [0, 1, 0, 2];
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create))
+        using (var entry = archive.CreateEntry("N47E008.hgt").Open())
+            entry.Write(hgt);
+        byte[] zipped = zip.ToArray();
+        using var server = new TileServer(name => name == "N47E008" + SRTMFileList.FileExtension ? zipped : null);
+        SRTMFileList.ServerDirectoryPath = server.Url;
+        var validator = new SRTMChecksumValidator { ChecksumsPath = Path.Combine(_dir.Path, "md5sums.json") };
+        File.WriteAllText(validator.ChecksumsPath, $"{{\"MD5Sums\":{{\"N47E008\":\"{TestFiles.Md5(hgt)}\"}}}}");
+        var srtm = new SRTMDataProvider(_settings, validator, null!, new QSHttpClient(), _events);
+        var statuses = new List<(string, TileDownloadStatus)>();
+        _events.GetEvent<TileDownloadStatusChangedEvent>().Subscribe(e => statuses.Add((e.TileName, e.DownloadStatus)), true);
+
+        Assert.True(await srtm.DownloadTilesIfNotYetDownloadedAsync([new TileId(47, 8)]));
+
+        Assert.Equal(hgt, File.ReadAllBytes(Path.Combine(_settings.DefaultDemDirectory, "N47E008.hgt")));
+        Assert.True(srtm.HasLocalFile(new TileId(47, 8)));
+        Assert.Equal([("N47E008", TileDownloadStatus.Waiting), ("N47E008", TileDownloadStatus.Downloading),
+            ("N47E008", TileDownloadStatus.Downloaded)], statuses);
     }
 
     [Fact]

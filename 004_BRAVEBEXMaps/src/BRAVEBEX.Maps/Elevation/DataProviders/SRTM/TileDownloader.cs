@@ -98,7 +98,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 					//validate md5
 					try
 					{
-						string filename = _localElevationFiles.ElevationFileDirectory + "\\" + srtmFile + ".hgt";
+						string filename = Path.Combine(_localElevationFiles.ElevationFileDirectory, srtmFile + ".hgt");
 						var checksumResult = _checksumValidator.Validate(srtmFile, filename);
 
 						if (!checksumResult)
