@@ -38,8 +38,8 @@ public class ElevationTests : IDisposable
     AlosDataProvider Alos(IHttpClient? http = null) =>
         new(_settings, new AlosTileVerifier(), _events, null!, http!, _fs);
 
-    ElevationManager Manager(ITiledElevationDataProvider tiles, IMapsUserSettings? userSettings = null) =>
-        new(_settings, tiles, new GDALDataProvider(new GDALOptions(), _fs), _events, userSettings!, _fs, null!,
+    ElevationManager Manager(ITiledElevationDataProvider tiles, IMapsUserSettings? userSettings = null, RecycleBin? bin = null) =>
+        new(_settings, tiles, new GDALDataProvider(new GDALOptions(), _fs), _events, userSettings!, _fs, bin!,
             new FilePath(), new Online(), new ElevationTileProviderVM());
 
     static string[] Names(IEnumerable<TileId> tiles) => tiles.Select(t => t.ToTileName()).Order().ToArray();
@@ -213,19 +213,35 @@ public class ElevationTests : IDisposable
     }
 
     [Fact]
-    public async Task QueryElevation_AnswersFromTheActiveUserDem()
+    public async Task UserDem_AnswersQueriesWhileActive_AndIsRecycledWhenRemoved()
     {
         // 4x4 pixels of 0.25 deg over N47E008, value = 1000 + index (row 0 = north)
         short[] data = Enumerable.Range(1000, 16).Select(i => (short)i).ToArray();
         string dem = Path.Combine(_settings.CustomDemDirectory, "dem.tif");
         File.WriteAllBytes(dem, TestFiles.Tiff16(4, 4, data, (8, 48, 0.25)));
-        var manager = Manager(Alos(), new UserSettings { CustomElevationFile = dem });
+        var bin = new RecycleBin();
+        var manager = Manager(Alos(), new UserSettings { CustomElevationFile = dem }, bin);
         await manager.Init();
 
         var (elevation, source) = await manager.QueryElevation(47.3, 8.6, preventDownloads: true);
 
         Assert.Equal(ElevationSourceType.CustomDEMFile, source);
         Assert.Equal(1000 + 2 * 4 + 2, elevation);
+
+        var removed = new List<string>();
+        _events.GetEvent<CustomElevationFileRemoved>().Subscribe(removed.Add, true);
+        await manager.MoveFileToRecycleBin(manager.UserFiles.Single());
+
+        Assert.Equal([dem], removed);
+        Assert.Equal([dem], bin.Recycled);
+        Assert.Empty(manager.UserFiles);
+        Assert.Equal(ElevationSourceType.Invalid, (await manager.QueryElevation(47.3, 8.6, preventDownloads: true)).resultElevationSource);
+    }
+
+    sealed class RecycleBin : IOperatingSystemAccessService
+    {
+        public List<string> Recycled { get; } = new();
+        public void MoveToRecycleBin(string filePath) => Recycled.Add(filePath);
     }
 
     sealed class Online : IInternetAvailabilityService

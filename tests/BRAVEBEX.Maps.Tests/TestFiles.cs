@@ -21,7 +21,10 @@ internal sealed class TempDir : IDisposable
 /// <summary>Small files the tests make.</summary>
 internal static class TestFiles
 {
-    static readonly Tiff.TiffExtendProc? Parent = Tiff.SetTagExtender(AddGeoTiffTags);
+    static readonly Tiff.TiffExtendProc? Parent;
+
+    // a static constructor (not a field initialiser), so the tags are known before the first TIFF is written
+    static TestFiles() => Parent = Tiff.SetTagExtender(AddGeoTiffTags);
 
     static void AddGeoTiffTags(Tiff tiff)
     {
