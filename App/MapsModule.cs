@@ -66,7 +66,7 @@ namespace BRAVEBEX.App
             var httpClient = new QSHttpClient();
             var proStatus = new ProStatusProvider();
             var mapsWorkspace = new MapsWorkspace();
-            _mapsUserSettings = new MapsUserSettings(); // loads the stored settings (last basemap and position) first
+            _mapsUserSettings = new MapsUserSettings();
 
             var models = new EsriModels();
             var views = new EsriViews(models);
