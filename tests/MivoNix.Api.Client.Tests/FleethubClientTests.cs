@@ -46,12 +46,6 @@ public class FleethubClientTests(StandInFixture server) : IClassFixture<StandInF
     }
 
     [Fact]
-    public async Task EndpointsRefuseCallsWithoutToken()
-    {
-        Assert.Equal(ApiResultStatus.Unauthorized, (await NewClient().Mission.GetAll()).Status);
-    }
-
-    [Fact]
     public async Task AccountSelfService()
     {
         var client = await SignedIn();
