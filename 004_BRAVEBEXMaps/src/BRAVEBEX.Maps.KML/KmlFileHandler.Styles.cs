@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BRAVEBEX.Maps.Abstractions.Graphics;
-using BRAVEBEX.Maps.VectorFeatureNS.Definitions;
 using SharpKml.Base;
 using SharpKml.Dom;
 using SkiaSharp;
@@ -15,14 +14,14 @@ namespace BRAVEBEX.Maps.KML
 
         /// <summary>
         /// Colour and width of the style a placemark refers to ("#id"), looked up among the loaded document's styles,
-        /// then the predefined ones; fill = the polygon style, else the line (or icon) style.
+        /// then the predefined ones (in this handler's document); fill = the polygon style, else the line (or icon) style.
         /// </summary>
         private QSSymbolStyle GetColorFromStyleID(Uri styleUrl, bool fill)
         {
             var result = new QSSymbolStyle { Color = SKColors.White, Width = 1 };
             string id = styleUrl?.OriginalString.TrimStart('#') ?? "";
             var fileStyles = (_file.kmlFile?.Root as Kml)?.Feature?.Styles.OfType<Style>() ?? Enumerable.Empty<Style>();
-            Style? style = fileStyles.Concat(new Styles().StyleList).FirstOrDefault(s => s.Id == id);
+            Style? style = fileStyles.Concat(_file.document.Styles.OfType<Style>()).FirstOrDefault(s => s.Id == id);
             if (style == null)
             {
                 return result;
