@@ -1,5 +1,5 @@
 // Plain stand-in for the ArcGIS Runtime engine internals (the WPF surfaces the native renderer draws into): the surface is an
-// empty image; it only keeps the lock and rendering state the GeoView asks for, and no frame is ever drawn.
+// empty image; it only keeps the lock state the GeoView asks for, and no frame is ever drawn.
 using System;
 using System.Windows;
 using Esri.ArcGISRuntime.UI.Controls;
@@ -8,11 +8,7 @@ namespace Esri.ArcGISRuntime.Internal
 {
     internal class LegacySurface : IDxSurfaceImage
     {
-        internal LegacySurface(GeoView geoView) => GeoView = geoView;
-
-        internal GeoView GeoView { get; }
-        internal bool IsRendering { get; private set; }
-        internal bool IsPaused { get; private set; }
+        internal LegacySurface(GeoView geoView) { }
 
         public FrameworkElement SurfaceContainer { get; } = new System.Windows.Controls.Image();
         public bool IsSurfaceInitialized { get; private set; }
@@ -21,10 +17,10 @@ namespace Esri.ArcGISRuntime.Internal
         // Raised when the surface's DPI changes; the empty surface has no DPI of its own.
         public event EventHandler DpiChanged { add { } remove { } }
 
-        public void StartRendering() => IsRendering = true;
-        public void StopRendering() => IsRendering = false;
-        public void Pause() => IsPaused = true;
-        public void Resume() => IsPaused = false;
+        public void StartRendering() { }
+        public void StopRendering() { }
+        public void Pause() { }
+        public void Resume() { }
 
         public void LockSurfaceRequested(bool wasResized, bool dpiChanged)
         {

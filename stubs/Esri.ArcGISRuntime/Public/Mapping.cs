@@ -73,13 +73,12 @@ namespace Esri.ArcGISRuntime.Mapping
 
     public partial class FeatureLayer : Layer
     {
-        private readonly HashSet<Feature> _hidden = new HashSet<Feature>(), _selected = new HashSet<Feature>();
         public FeatureLayer(FeatureTable featureTable) { FeatureTable = featureTable; featureTable.Layer = this; }
         public FeatureTable FeatureTable { get; }
         public Renderer Renderer { get; set; }
-        public void SetFeatureVisible(Feature feature, bool visible) { if (visible) _hidden.Remove(feature); else _hidden.Add(feature); }
-        public void SelectFeature(Feature feature) => _selected.Add(feature);
-        public void ClearSelection() => _selected.Clear();
+        public void SetFeatureVisible(Feature feature, bool visible) { }
+        public void SelectFeature(Feature feature) { }
+        public void ClearSelection() { }
     }
 
     public abstract partial class ImageAdjustmentLayer : Layer
@@ -100,15 +99,13 @@ namespace Esri.ArcGISRuntime.Mapping
 
     public partial class RasterLayer : ImageAdjustmentLayer
     {
-        public RasterLayer(Raster raster) { Raster = raster; }
-        public RasterLayer(string path) : this(new Raster(path)) { }
-        public Raster Raster { get; }
+        public RasterLayer(Raster raster) { }
+        public RasterLayer(string path) { }
     }
 
     public partial class KmlLayer : Layer
     {
-        public KmlLayer(KmlDataset dataset) { Dataset = dataset; }
-        public KmlDataset Dataset { get; }
+        public KmlLayer(KmlDataset dataset) { }
     }
 
     public enum BasemapStyle { ArcGISImagery, ArcGISImageryStandard, ArcGISNova, ArcGISStreets, ArcGISTerrain, ArcGISTopographic, OSMStreetsRelief }
@@ -116,8 +113,7 @@ namespace Esri.ArcGISRuntime.Mapping
     public partial class Basemap
     {
         public Basemap() { }
-        public Basemap(BasemapStyle style) { Style = style; }
-        public BasemapStyle? Style { get; }
+        public Basemap(BasemapStyle style) { }
         public LayerCollection BaseLayers { get; } = new LayerCollection();
         public LayerCollection ReferenceLayers { get; } = new LayerCollection();
         public LoadStatus LoadStatus { get; private set; } = LoadStatus.NotLoaded;
@@ -183,10 +179,8 @@ namespace Esri.ArcGISRuntime.Mapping
 
     public partial class MobileMapPackage
     {
-        private MobileMapPackage(string path) { Path = path; }
-        public string Path { get; }
         public IReadOnlyList<Map> Maps { get; } = new List<Map>();
-        public static Task<MobileMapPackage> OpenAsync(string path) => Task.FromResult(new MobileMapPackage(path));
+        public static Task<MobileMapPackage> OpenAsync(string path) => Task.FromResult(new MobileMapPackage());
         public Task LoadAsync() => Task.CompletedTask;
     }
 

@@ -35,9 +35,7 @@ namespace Esri.ArcGISRuntime.ArcGISServices
 {
     public partial class LevelOfDetail
     {
-        public LevelOfDetail(int level, double resolution, double scale) { Level = level; Resolution = resolution; Scale = scale; }
         public int Level { get; }
-        public double Resolution { get; }
         public double Scale { get; }
     }
 
@@ -104,9 +102,7 @@ namespace Esri.ArcGISRuntime.Data
 
     public partial class ShapefileFeatureTable : FeatureTable
     {
-        public ShapefileFeatureTable(string path) { Path = path; }
-        public string Path { get; }
-        public static Task<ShapefileFeatureTable> OpenAsync(string path) => Task.FromResult(new ShapefileFeatureTable(path));
+        public static Task<ShapefileFeatureTable> OpenAsync(string path) => Task.FromResult(new ShapefileFeatureTable());
     }
 }
 
@@ -127,10 +123,9 @@ namespace Esri.ArcGISRuntime.Rasters
     public partial class RasterFunctionArguments
     {
         private readonly List<string> _names;
-        private readonly Dictionary<string, Raster> _rasters = new Dictionary<string, Raster>();
         internal RasterFunctionArguments(IEnumerable<string> rasterNames) { _names = rasterNames.ToList(); }
         public IReadOnlyList<string> GetRasterNames() => _names;
-        public void SetRaster(string name, Raster raster) => _rasters[name] = raster;
+        public void SetRaster(string name, Raster raster) { }
     }
 
     public partial class RasterFunction
@@ -153,10 +148,8 @@ namespace Esri.ArcGISRuntime.Rasters
 
     public partial class Raster
     {
-        public Raster(string path) { Path = path; }
-        public Raster(RasterFunction rasterFunction) { RasterFunction = rasterFunction; }
-        public string Path { get; }
-        public RasterFunction RasterFunction { get; }
+        public Raster(string path) { }
+        public Raster(RasterFunction rasterFunction) { }
         public LoadStatus LoadStatus { get; private set; } = LoadStatus.NotLoaded;
         public Task LoadAsync() { LoadStatus = LoadStatus.Loaded; return Task.CompletedTask; }
     }
@@ -207,8 +200,7 @@ namespace Esri.ArcGISRuntime.Ogc
 
     public partial class KmlDataset
     {
-        public KmlDataset(Uri uri) { Uri = uri; }
-        public Uri Uri { get; }
+        public KmlDataset(Uri uri) { }
         public IList<KmlNode> RootNodes { get; } = new List<KmlNode>();
         public LoadStatus LoadStatus { get; private set; } = LoadStatus.NotLoaded;
         public Task LoadAsync() { LoadStatus = LoadStatus.Loaded; return Task.CompletedTask; }

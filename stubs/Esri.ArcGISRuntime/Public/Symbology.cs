@@ -49,35 +49,25 @@ namespace Esri.ArcGISRuntime.Symbology
 
     public partial class PictureMarkerSymbol : Symbol
     {
-        private PictureMarkerSymbol(byte[] image) { Image = image; }
-        internal byte[] Image { get; }
         public double OffsetX { get; set; }
         public double OffsetY { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
         public double Angle { get; set; }
         public double Opacity { get; set; } = 1;
-        public static async Task<PictureMarkerSymbol> CreateAsync(Stream stream)
-        {
-            using var buffer = new MemoryStream();
-            await stream.CopyToAsync(buffer).ConfigureAwait(false);
-            return new PictureMarkerSymbol(buffer.ToArray());
-        }
+        public static Task<PictureMarkerSymbol> CreateAsync(Stream stream) => Task.FromResult(new PictureMarkerSymbol());
     }
 
     public enum SceneSymbolAnchorPosition { Center }
 
     public partial class ModelSceneSymbol : Symbol
     {
-        private ModelSceneSymbol(Uri uri, double scale) { Uri = uri; Scale = scale; }
-        public Uri Uri { get; }
-        public double Scale { get; }
         public double Heading { get; set; }
         public double Pitch { get; set; }
         public double Roll { get; set; }
         public Color Color { get; set; }
         public SceneSymbolAnchorPosition AnchorPosition { get; set; }
-        public static Task<ModelSceneSymbol> CreateAsync(Uri uri, double scale) => Task.FromResult(new ModelSceneSymbol(uri, scale));
+        public static Task<ModelSceneSymbol> CreateAsync(Uri uri, double scale) => Task.FromResult(new ModelSceneSymbol());
     }
 
     public enum HorizontalAlignment { Left, Center, Right }
@@ -114,9 +104,7 @@ namespace Esri.ArcGISRuntime.Symbology
 
     public partial class UniqueValue
     {
-        public UniqueValue(string description, string label, Symbol symbol, object value) { Description = description; Label = label; Symbol = symbol; Values = new List<object> { value }; }
-        public string Description { get; }
-        public string Label { get; }
+        public UniqueValue(string description, string label, Symbol symbol, object value) { Symbol = symbol; Values = new List<object> { value }; }
         public Symbol Symbol { get; }
         public IList<object> Values { get; }
     }
@@ -138,14 +126,11 @@ namespace Esri.ArcGISRuntime.Symbology
 
     public partial class DictionarySymbolStyle
     {
-        private DictionarySymbolStyle(string path) { Path = path; }
-        public string Path { get; }
-        public static Task<DictionarySymbolStyle> CreateFromFileAsync(string path) => Task.FromResult(new DictionarySymbolStyle(path));
+        public static Task<DictionarySymbolStyle> CreateFromFileAsync(string path) => Task.FromResult(new DictionarySymbolStyle());
     }
 
     public partial class DictionaryRenderer : Renderer
     {
-        public DictionaryRenderer(DictionarySymbolStyle dictionarySymbolStyle) { DictionarySymbolStyle = dictionarySymbolStyle; }
-        public DictionarySymbolStyle DictionarySymbolStyle { get; }
+        public DictionaryRenderer(DictionarySymbolStyle dictionarySymbolStyle) { }
     }
 }

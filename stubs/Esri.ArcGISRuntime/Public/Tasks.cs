@@ -45,13 +45,7 @@ namespace Esri.ArcGISRuntime.Tasks
 
 namespace Esri.ArcGISRuntime.Tasks.Offline
 {
-    public partial class ExportTileCacheParameters
-    {
-        internal ExportTileCacheParameters(Geometry.Geometry areaOfInterest, double minScale, double maxScale) { AreaOfInterest = areaOfInterest; MinScale = minScale; MaxScale = maxScale; }
-        public Geometry.Geometry AreaOfInterest { get; }
-        public double MinScale { get; }
-        public double MaxScale { get; }
-    }
+    public partial class ExportTileCacheParameters { }
 
     public partial class EstimateTileCacheSizeResult
     {
@@ -71,11 +65,9 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
 
     public partial class ExportTileCacheTask
     {
-        private ExportTileCacheTask(Uri serviceUri) { ServiceUri = serviceUri; }
-        public Uri ServiceUri { get; }
-        public static Task<ExportTileCacheTask> CreateAsync(Uri serviceUri) => Task.FromResult(new ExportTileCacheTask(serviceUri));
+        public static Task<ExportTileCacheTask> CreateAsync(Uri serviceUri) => Task.FromResult(new ExportTileCacheTask());
         public Task<ExportTileCacheParameters> CreateDefaultExportTileCacheParametersAsync(Geometry.Geometry areaOfInterest, double minScale, double maxScale) =>
-            Task.FromResult(new ExportTileCacheParameters(areaOfInterest, minScale, maxScale));
+            Task.FromResult(new ExportTileCacheParameters());
         public EstimateTileCacheSizeJob EstimateTileCacheSize(ExportTileCacheParameters parameters) => new EstimateTileCacheSizeJob();
         public ExportTileCacheJob ExportTileCache(ExportTileCacheParameters parameters, string downloadFilePath) => new ExportTileCacheJob(downloadFilePath);
     }
@@ -95,9 +87,7 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
 
     public partial class LocatorTask
     {
-        private LocatorTask(Uri uri) { Uri = uri; }
-        public Uri Uri { get; }
-        public static Task<LocatorTask> CreateAsync(Uri uri) => Task.FromResult(new LocatorTask(uri));
+        public static Task<LocatorTask> CreateAsync(Uri uri) => Task.FromResult(new LocatorTask());
         public Task<IReadOnlyList<SuggestResult>> SuggestAsync(string searchText) => Task.FromResult<IReadOnlyList<SuggestResult>>(Array.Empty<SuggestResult>());
         public Task<IReadOnlyList<GeocodeResult>> GeocodeAsync(string searchText) => Task.FromResult<IReadOnlyList<GeocodeResult>>(Array.Empty<GeocodeResult>());
     }

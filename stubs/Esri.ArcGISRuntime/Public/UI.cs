@@ -159,13 +159,12 @@ namespace Esri.ArcGISRuntime.UI
 
     public partial class Grid
     {
-        private readonly Dictionary<long, Symbol> _lineSymbols = new Dictionary<long, Symbol>(), _textSymbols = new Dictionary<long, Symbol>();
         public bool IsLabelVisible { get; set; } = true;
         public bool IsVisible { get; set; } = true;
         public long LevelCount { get; }
         public GridLabelPosition LabelPosition { get; set; }
-        public void SetLineSymbol(long level, Symbol lineSymbol) => _lineSymbols[level] = lineSymbol;
-        public void SetTextSymbol(long level, Symbol textSymbol) => _textSymbols[level] = textSymbol;
+        public void SetLineSymbol(long level, Symbol lineSymbol) { }
+        public void SetTextSymbol(long level, Symbol textSymbol) { }
     }
 
     public partial class LatitudeLongitudeGrid : Grid

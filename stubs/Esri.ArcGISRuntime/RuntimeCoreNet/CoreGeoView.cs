@@ -24,15 +24,12 @@ namespace RuntimeCoreNet.GeneratedWrappers
         internal CoreTimeExtent TimeExtent { get; set; }
         internal CoreGraphicsOverlay SketchOverlay { get; set; }
         internal virtual CoreSpatialReference SpatialReference => null;
-        internal float ScreenScale { get; private set; } = 1f;
-        internal uint PulseRate { get; private set; }
-        internal CoreDevice Device { get; private set; }
 
         internal void Pulse() { }
-        internal void SetScreenScale(float scale) => ScreenScale = scale;
+        internal void SetScreenScale(float scale) { }
         internal void HasValidSize() { }
-        internal void SetPulseRate(uint rate) => PulseRate = rate;
-        internal void Resume(CoreDevice device) => Device = device;
+        internal void SetPulseRate(uint rate) { }
+        internal void Resume(CoreDevice device) { }
 
         // An empty (transparent) image of the view's size.
         internal CoreTask ExportImageAsync() => new CoreTask(new CoreImage(Math.Max(Width, 1), Math.Max(Height, 1)));
@@ -73,15 +70,14 @@ namespace RuntimeCoreNet.GeneratedWrappers
         internal void GeometryEditorInteractionMouseMove(CoreCoordinate2D screenPoint, DeviceType deviceType) { }
         internal void GeometryEditorInteractionMouseExit() { }
 
-        // The engine never calls back; the callbacks are only kept.
-        internal object[] Callbacks { get; } = new object[9];
-        internal void SetDrawStatusChangedCallback(ICoreCallback_GeoView_DrawStatusChanged callback) => Callbacks[0] = callback;
-        internal void SetLayerViewStateChangedCallback(ICoreCallback_GeoView_LayerViewStateChanged callback) => Callbacks[1] = callback;
-        internal void SetNavigationChangedCallback(ICoreCallback_GeoView_NavigationChanged callback) => Callbacks[2] = callback;
-        internal void SetSpatialReferenceChangedCallback(ICoreCallback_GeoView_SpatialReferenceChanged callback) => Callbacks[3] = callback;
-        internal void SetViewpointChangedCallback(ICoreCallback_GeoView_ViewpointChanged callback) => Callbacks[4] = callback;
-        internal void SetAttributionChangedCallback(ICoreCallback_GeoView_AttributionChanged callback) => Callbacks[5] = callback;
-        internal void SetTimeExtentChangedCallback(ICoreCallback_GeoView_TimeExtentChanged callback) => Callbacks[6] = callback;
+        // The engine never calls back.
+        internal void SetDrawStatusChangedCallback(ICoreCallback_GeoView_DrawStatusChanged callback) { }
+        internal void SetLayerViewStateChangedCallback(ICoreCallback_GeoView_LayerViewStateChanged callback) { }
+        internal void SetNavigationChangedCallback(ICoreCallback_GeoView_NavigationChanged callback) { }
+        internal void SetSpatialReferenceChangedCallback(ICoreCallback_GeoView_SpatialReferenceChanged callback) { }
+        internal void SetViewpointChangedCallback(ICoreCallback_GeoView_ViewpointChanged callback) { }
+        internal void SetAttributionChangedCallback(ICoreCallback_GeoView_AttributionChanged callback) { }
+        internal void SetTimeExtentChangedCallback(ICoreCallback_GeoView_TimeExtentChanged callback) { }
     }
 
     internal sealed class CoreMapView : CoreGeoView
@@ -91,10 +87,8 @@ namespace RuntimeCoreNet.GeneratedWrappers
             Width = width;
             Height = height;
             UnitsPerDIP = unitsPerDip;
-            PulseThread = pulseThread;
         }
 
-        internal CorePulseThread PulseThread { get; }
         internal CoreInsets ViewInsets { get; set; }
         internal CoreMap Map { get; set; }
         internal override CoreSpatialReference SpatialReference => (Map?.Wrapper as Map)?.SpatialReference?.CoreSpatialReference;
@@ -114,17 +108,11 @@ namespace RuntimeCoreNet.GeneratedWrappers
         private WrapAroundMode _wrapAroundMode = WrapAroundMode.Disabled;
         internal bool MagnifierEnabled { get; set; }
         internal bool AllowMagnifierToPanMap { get; set; }
-        internal CoreImage MagnifierMask { get; private set; }
-        internal CoreImage Magnifier { get; private set; }
 
-        internal void SetScaleChangedCallback(ICoreCallback_MapView_ScaleChanged callback) => Callbacks[7] = callback;
-        internal void SetRotationChangedCallback(ICoreCallback_MapView_RotationChanged callback) => Callbacks[8] = callback;
+        internal void SetScaleChangedCallback(ICoreCallback_MapView_ScaleChanged callback) { }
+        internal void SetRotationChangedCallback(ICoreCallback_MapView_RotationChanged callback) { }
 
-        internal void SetMagnifierImages(CoreImage mask, CoreImage magnifier, float width, float height)
-        {
-            MagnifierMask = mask;
-            Magnifier = magnifier;
-        }
+        internal void SetMagnifierImages(CoreImage mask, CoreImage magnifier, float width, float height) { }
 
         internal void Resize(int width, int height)
         {

@@ -106,18 +106,8 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
     internal sealed class CoreBackgroundGrid : CoreWrapperBase
     {
-        internal CoreBackgroundGrid(CoreColor color, CoreColor lineColor, float lineWidth, float gridSize)
-        {
-            Color = color;
-            LineColor = lineColor;
-            LineWidth = lineWidth;
-            GridSize = gridSize;
-        }
+        internal CoreBackgroundGrid(CoreColor color, CoreColor lineColor, float lineWidth, float gridSize) { }
 
-        internal CoreColor Color { get; }
-        internal CoreColor LineColor { get; }
-        internal float LineWidth { get; }
-        internal float GridSize { get; }
         internal bool IsVisible { get; set; } = true;
     }
 
@@ -167,8 +157,7 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
     internal sealed class CoreLoadableImage : CoreWrapperBase
     {
-        internal CoreLoadableImage(string uri) => Uri = uri;
-        internal string Uri { get; }
+        internal CoreLoadableImage(string uri) { }
     }
 
     internal readonly struct CoreColor
@@ -209,8 +198,7 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
     internal static class CoreArcGISRuntimeEnvironment
     {
-        internal static CoreGraphicAPIType GraphicsAPI { get; private set; }
-        internal static void SetGraphicsAPI(CoreGraphicAPIType graphicsAPI) => GraphicsAPI = graphicsAPI;
+        internal static void SetGraphicsAPI(CoreGraphicAPIType graphicsAPI) { }
     }
 
     internal static class Interop
