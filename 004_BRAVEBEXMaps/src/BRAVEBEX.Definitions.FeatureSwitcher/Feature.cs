@@ -3,19 +3,13 @@ namespace BRAVEBEX.Definitions.FeatureSwitcher
     /// <summary>Switch of an optional feature; features are off unless the application turns them on.</summary>
     public static class Feature<TFeature>
     {
-        static readonly FeatureState _state = new(typeof(TFeature).Name);
+        static readonly FeatureState _state = new();
 
         public static FeatureState Is() => _state;
     }
 
     public sealed class FeatureState
     {
-        internal FeatureState(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
         public bool Enabled { get; set; }
     }
 

@@ -34,13 +34,10 @@ namespace BRAVEBEX.Definitions.Geodesy
 
         public FlatPoint(FlatConversion conversion, double x, double y, double z)
         {
-            Conversion = conversion;
             this.x = x;
             this.y = y;
             this.z = z;
         }
-
-        public FlatConversion Conversion { get; }
 
         public static FlatPoint FromGeoPosition(GeoPosition position, FlatConversion conversion)
         {

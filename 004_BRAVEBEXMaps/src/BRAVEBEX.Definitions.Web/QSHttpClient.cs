@@ -9,14 +9,7 @@ namespace BRAVEBEX.Definitions.Web
     /// <summary>Downloads files over HTTP(S) with progress and cancellation.</summary>
     public sealed class QSHttpClient : IHttpClient
     {
-        private readonly HttpClient _client;
-
-        public QSHttpClient() : this(new HttpClient()) { }
-
-        public QSHttpClient(HttpClient client)
-        {
-            _client = client;
-        }
+        private readonly HttpClient _client = new HttpClient();
 
         public async Task<(DownloadStatus statusCode, string error)> DownloadFile(string url, string targetPath, CancellationToken token, IProgress<float>? progress = null)
         {

@@ -5,9 +5,7 @@ namespace BRAVEBEX.Definitions.Workspace
     /// <summary>Where offline maps (tile packages) are kept.</summary>
     public class MapsWorkspace
     {
-        string? _path;
-
-        public string Path { get => _path ??= QSDirectory.GetWorkspace(@"\Maps"); init => _path = value; }
-        public string SearchPattern { get; init; } = "*.tpk";
+        public string Path => QSDirectory.GetWorkspace(@"\Maps");
+        public string SearchPattern => "*.tpk";
     }
 }

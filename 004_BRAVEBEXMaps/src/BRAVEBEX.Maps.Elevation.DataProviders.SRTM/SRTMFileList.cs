@@ -10,7 +10,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
         public static string ServerDirectoryPath { get; set; } = ConfigurationManager.AppSettings["SrtmServerDirectory"]
             ?? "https://e4ftl01.cr.usgs.gov/MEASURES/SRTMGL1.003/2000.02.11/";
 
-        public static string FileExtension { get; set; } = ".SRTMGL1.hgt.zip";
+        public const string FileExtension = ".SRTMGL1.hgt.zip";
 
         /// <summary>Tile names of the SRTM band S56..N59 (cells without land are not left out).</summary>
         public static readonly string[] SRTMDictionary = Enumerable.Range(-56, 116)
