@@ -12,8 +12,7 @@ namespace OSGeo.GDAL
 {
 	public enum Access
 	{
-		GA_ReadOnly,
-		GA_Update
+		GA_ReadOnly
 	}
 
 	public enum DataType
@@ -81,8 +80,6 @@ namespace OSGeo.GDAL
 
 		public static Dataset Open(string utf8_path, Access eAccess)
 		{
-			if (eAccess != Access.GA_ReadOnly)
-				throw new NotSupportedException("Only read-only access is supported.");
 			byte[]? bytes;
 			if (utf8_path.StartsWith("/vsimem/", StringComparison.Ordinal))
 			{
