@@ -37,9 +37,7 @@ namespace SharpKml.Engine
 				document = XDocument.Load(input);
 			if (document.Root?.Name != Ns + "kml")
 				throw new InvalidOperationException("The root element is not <kml> in the KML 2.2 namespace.");
-			var kml = new Kml { Feature = document.Root.Elements().Select(ReadFeature).FirstOrDefault(f => f != null) };
-			CheckUniqueIds(kml);
-			return new KmlFile(kml);
+			return new KmlFile(new Kml { Feature = document.Root.Elements().Select(ReadFeature).FirstOrDefault(f => f != null) });
 		}
 
 		public void Save(Stream stream)
