@@ -25,6 +25,12 @@ namespace RuntimeCoreNet.GeneratedWrappers
         internal CoreGraphicsOverlay SketchOverlay { get; set; }
         internal virtual CoreSpatialReference SpatialReference => null;
 
+        internal void Resize(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
         internal void Pulse() { }
         internal void SetScreenScale(float scale) { }
         internal void HasValidSize() { }
@@ -114,12 +120,6 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
         internal void SetMagnifierImages(CoreImage mask, CoreImage magnifier, float width, float height) { }
 
-        internal void Resize(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
-
         // Without a drawn map no screen point has a location, and a location's screen point is the view's origin.
         internal CorePoint ScreenToLocation(CoreCoordinate2D screenPoint) => null;
         internal CoreCoordinate2D LocationToScreen(CorePoint location) => default;
@@ -155,12 +155,5 @@ namespace RuntimeCoreNet.GeneratedWrappers
         internal CoreTask SetViewpointGeometryAsync(CoreGeometry geometry, double padding) => new CoreTask(true);
     }
 
-    internal sealed class CoreSceneView : CoreGeoView
-    {
-        internal void Resize(int width, int height)
-        {
-            Width = width;
-            Height = height;
-        }
-    }
+    internal sealed class CoreSceneView : CoreGeoView { }
 }
