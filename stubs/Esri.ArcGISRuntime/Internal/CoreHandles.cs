@@ -4,7 +4,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Esri.ArcGISRuntime.Data;
-using Esri.ArcGISRuntime.Internal;
 using Esri.ArcGISRuntime.UI.Controls;
 using RuntimeCoreNet.GeneratedWrappers;
 
@@ -162,9 +161,7 @@ namespace Esri.ArcGISRuntime.UI
 
     public partial class BackgroundGrid
     {
-        // A fresh wrapper with the grid's current values, so a changed grid can be handed to the view again.
-        internal CoreBackgroundGrid CoreBackgroundGrid =>
-            new CoreBackgroundGrid(GraphicUtils.FromColorToCore(Color), GraphicUtils.FromColorToCore(GridLineColor), (float)GridLineWidth, (float)GridSize) { Wrapper = this };
+        internal CoreBackgroundGrid CoreBackgroundGrid => new CoreBackgroundGrid(default, default, 0, 0) { Wrapper = this };
     }
 
     public partial class Grid

@@ -144,17 +144,11 @@ namespace Esri.ArcGISRuntime.UI
 
     public partial class ViewLabelProperties { }
 
+    // Nothing draws the grid, and no caller changes it after it is built: it never reports a change.
     public partial class BackgroundGrid : INotifyPropertyChanged
     {
-        private Color _color, _gridLineColor;
-        private double _gridLineWidth, _gridSize;
-        public BackgroundGrid(Color color, Color gridLineColor, double gridLineWidth, double gridSize) { _color = color; _gridLineColor = gridLineColor; _gridLineWidth = gridLineWidth; _gridSize = gridSize; }
-        public event PropertyChangedEventHandler PropertyChanged;
-        public Color Color { get => _color; set => Set(ref _color, value, nameof(Color)); }
-        public Color GridLineColor { get => _gridLineColor; set => Set(ref _gridLineColor, value, nameof(GridLineColor)); }
-        public double GridLineWidth { get => _gridLineWidth; set => Set(ref _gridLineWidth, value, nameof(GridLineWidth)); }
-        public double GridSize { get => _gridSize; set => Set(ref _gridSize, value, nameof(GridSize)); }
-        private void Set<T>(ref T field, T value, string name) { field = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name)); }
+        public BackgroundGrid(Color color, Color gridLineColor, double gridLineWidth, double gridSize) { }
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
     }
 
     public partial class Grid
