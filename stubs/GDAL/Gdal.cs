@@ -103,7 +103,7 @@ namespace OSGeo.GDAL
 				throw new NotSupportedException("Only GeoTIFF output (-of GTiff) is supported.");
 			File.WriteAllBytes(dest, src.Bytes);
 			callback?.Invoke(1.0, IntPtr.Zero, IntPtr.Zero);
-			return Open(dest, Access.GA_ReadOnly);
+			return new Dataset(dest, src.Bytes);
 		}
 
 		private sealed class TiffErrors : TiffErrorHandler
