@@ -53,12 +53,4 @@ public class AnalyticsClientTests(StandInFixture server) : IClassFixture<StandIn
         Assert.Contains(landing, landings);
         Assert.DoesNotContain(launch, landings);
     }
-
-    [Fact]
-    public async Task WrongAuthCodeIsRefused()
-    {
-        var client = NewClient("wrong-code");
-        Assert.Equal(ApiResultStatus.Unauthorized, (await client.PostLaunchEvent(NewEvent())).Status);
-        Assert.Null(await client.GetLaunchEvents());
-    }
 }

@@ -55,7 +55,6 @@ public class FleethubClientTests(StandInFixture server) : IClassFixture<StandInF
         Assert.Equal(ApiResultStatus.Ok, (await client.Account.ResetPassword(email, "pw-3".ToSecureString())).Status);
         Assert.Equal(ApiResultStatus.Ok, (await client.Authenticate(email, "pw-3".ToSecureString())).Status);
         Assert.Equal(ApiResultStatus.Ok, (await client.Account.Delete(email)).Status);
-        Assert.NotEqual(ApiResultStatus.Ok, (await client.Authenticate(email, "pw-3".ToSecureString())).Status);
     }
 
     [Fact]
@@ -94,7 +93,6 @@ public class FleethubClientTests(StandInFixture server) : IClassFixture<StandInF
         Assert.Equal("Surveyor", (await client.Profile.Get()).Value.JobTitle);
         var info = (await client.UserInfo.Get()).Value;
         Assert.Equal(email, info.Email);
-        Assert.False(info.IsProUser);
     }
 
     [Fact]

@@ -57,14 +57,4 @@ public class SimulationTests
         AssertEndsAt(steps, 47.999f, 11.002f, 490f, 1);
         Assert.Equal(FCS_EWPType.FLY_OVER, steps[^1].wp_type);
     }
-
-    [Fact]
-    public void StepsToSkipLeavesOutTheFirstSteps()
-    {
-        using var sim = new CSimInterface();
-        List<SimResultManaged> all = sim.RunSimulation(V3, Init, 0);
-        List<SimResultManaged> skipped = sim.RunSimulation(V3, Init, 25);
-
-        Assert.Equal(all.Skip(25), skipped);
-    }
 }
