@@ -47,7 +47,8 @@ namespace Esri.ArcGISRuntime.Mapping
 
     public abstract partial class Layer
     {
-        public string Id { get; set; }
+        // As the engine does, a layer that isn't given an id gets a unique one.
+        public string Id { get; set; } = Guid.NewGuid().ToString();
         public string Name { get; set; }
         public bool IsVisible { get; set; } = true;
         public double Opacity { get; set; } = 1;

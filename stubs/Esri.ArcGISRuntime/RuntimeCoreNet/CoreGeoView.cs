@@ -2,6 +2,7 @@
 // library is called. Values set on a view are kept and given back; animations, identify and navigation gestures do nothing
 // and their tasks complete at once.
 using System;
+using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Mapping;
 using Esri.ArcGISRuntime.UI;
 
@@ -120,9 +121,31 @@ namespace RuntimeCoreNet.GeneratedWrappers
 
         internal void SetMagnifierImages(CoreImage mask, CoreImage magnifier, float width, float height) { }
 
-        // Without a drawn map no screen point has a location, and a location's screen point is the view's origin.
-        internal CorePoint ScreenToLocation(CoreCoordinate2D screenPoint) => null;
-        internal CoreCoordinate2D LocationToScreen(CorePoint location) => default;
+        // A plain linear mapping around the current viewpoint: its centre is at the view's centre, and a pixel (1/96 inch) covers
+        // the scale's share of the ground, in degrees of 111 320 m where the map's spatial reference is geographic (WGS84).
+        internal CorePoint ScreenToLocation(CoreCoordinate2D screenPoint)
+        {
+            var (centre, unitsPerPixel, spatialReference) = ScreenFrame();
+            return new MapPoint(centre.X + (screenPoint.X - Width / 2.0) * unitsPerPixel,
+                centre.Y - (screenPoint.Y - Height / 2.0) * unitsPerPixel, spatialReference).CorePoint;
+        }
+
+        internal CoreCoordinate2D LocationToScreen(CorePoint location)
+        {
+            var (centre, unitsPerPixel, _) = ScreenFrame();
+            var point = (MapPoint)location.Wrapper;
+            return new CoreCoordinate2D { X = Width / 2.0 + (point.X - centre.X) / unitsPerPixel, Y = Height / 2.0 - (point.Y - centre.Y) / unitsPerPixel };
+        }
+
+        private (MapPoint Centre, double UnitsPerPixel, SpatialReference SpatialReference) ScreenFrame()
+        {
+            var viewpoint = Viewpoint.CreateFromCore(GetCurrentViewpoint(ViewpointType.CenterAndScale));
+            var centre = viewpoint?.TargetGeometry?.Extent.GetCenter() ?? new MapPoint(0, 0);
+            var spatialReference = (Map?.Wrapper as Map)?.SpatialReference ?? centre.SpatialReference;
+            // without a scale of its own the view shows about the whole world (1:100 000 000)
+            double scale = viewpoint?.TargetScale > 0 ? viewpoint.TargetScale : Scale > 0 ? Scale : 100_000_000;
+            return (centre, scale * 0.0254 / 96 / (spatialReference?.Wkid == 4326 ? 111_320 : 1), spatialReference);
+        }
 
         internal void InteractionZoomInAnimated(CoreCoordinate2D screenPoint, double factor) { }
         internal void InteractionZoomOutAnimated(CoreCoordinate2D screenPoint, double factor) { }
@@ -135,11 +158,11 @@ namespace RuntimeCoreNet.GeneratedWrappers
         internal void StopAnimations() { }
 
         internal CoreTask SetViewpointAsync(CoreViewpoint viewpoint, float durationSeconds, AnimationCurve curve) => SetViewpointTask(viewpoint);
-        internal CoreTask SetViewpointCenterAsync(CorePoint center) => new CoreTask(true);
+        internal CoreTask SetViewpointCenterAsync(CorePoint center) => SetViewpointCenterAsync(center, Scale);
         internal CoreTask SetViewpointCenterAsync(CorePoint center, double scale)
         {
             Scale = scale;
-            return new CoreTask(true);
+            return SetViewpointTask(new Viewpoint((MapPoint)center.Wrapper, scale).CoreViewpoint);
         }
         internal CoreTask SetViewpointScaleAsync(double scale)
         {
