@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using BRAVEBEX.Definitions.WindowProxy;
@@ -11,6 +12,7 @@ namespace BRAVEBEX.App
     {
         private readonly MapAccessView _mapAccess = new();
         private readonly MapToolsView _mapTools = new() { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Left };
+        private readonly StackPanel _buttons = new() { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Top, HorizontalAlignment = HorizontalAlignment.Left };
 
         public MapActionTabsView MapActionTabs { get; } = new() { Width = 380 };
 
@@ -25,6 +27,7 @@ namespace BRAVEBEX.App
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grid.Children.Add(_mapAccess);
             grid.Children.Add(_mapTools);
+            grid.Children.Add(_buttons);
             Grid.SetColumn(MapActionTabs, 1);
             grid.Children.Add(MapActionTabs);
             Content = grid;
@@ -35,6 +38,14 @@ namespace BRAVEBEX.App
             _mapAccess.DataContext = mapAccessVM;
             MapActionTabs.DataContext = mapActionTabsVM;
             _mapTools.DataContext = mapToolsVM;
+        }
+
+        /// <summary>Adds a button to the row over the map's top left corner.</summary>
+        public void AddButton(string text, Action onClick)
+        {
+            var button = new Button { Content = text, Margin = new Thickness(4), Padding = new Thickness(6, 2, 6, 2) };
+            button.Click += (_, _) => onClick();
+            _buttons.Children.Add(button);
         }
     }
 }

@@ -21,6 +21,7 @@ using BRAVEBEX.Maps.Elevation;
 using BRAVEBEX.Maps.Elevation.DataProviders.ALOS;
 using BRAVEBEX.Maps.Elevation.DataProviders.GDAL;
 using BRAVEBEX.Maps.Elevation.DataProviders.SRTM;
+using BRAVEBEX.Maps.Elevation.TileDownloadDialog;
 using BRAVEBEX.Maps.ESRI;
 using BRAVEBEX.Maps.Infrastructure;
 using BRAVEBEX.Maps.KML;
@@ -125,6 +126,13 @@ namespace BRAVEBEX.App
                 new OperationLayerNavigator(tabsTool), new ToolsAccessor(tabsTool), messageBox, dialogs);
 
             Window.SetViewModels(mapAccessVM, mapActionTabsVM, mapToolsVM);
+            Window.AddButton("DEM tiles", () =>
+            {
+                var elevationMenu = new ElevationMenuWindow { Owner = Window };
+                elevationMenu.DataContext = new ElevationMenuVM(elevationMenu.MyMapView, tileProvider, eventAggregator, messageBox);
+                elevationMenu.Show();
+            });
+            Window.AddButton("Import KML", ImportKmlManager.ImportKmlFile);
         }
 
         /// <summary>Loads elevation data, the basemaps (last used one and position) and the user's overlays.</summary>

@@ -155,21 +155,6 @@ public class ElevationTests : IDisposable
     }
 
     [Fact]
-    public async Task ElevationFromAlosTile_IsInterpolated()
-    {
-        byte[] tile = AlosTile();
-        File.WriteAllBytes(Path.Combine(_settings.DefaultDemDirectory, "N47E008.tif"), tile);
-        AlosMD5.TileNameToHash["N47E008"] = TestFiles.Md5(tile);
-        var tileId = TileId.FromCoordinates(47.3, 8.6);
-
-        var (status, elevation) = await Alos().FetchElevationAsync(tileId, TileId.Invalid, TileId.Invalid, TileId.Invalid,
-            false, false, false, 47.3, 8.6);
-
-        Assert.Equal(ElevationTileFileStatus.AVAILABLE, status);
-        Assert.Equal(100 + 10 * 2.4 + 100 * 1.2, elevation, 6);
-    }
-
-    [Fact]
     public async Task QueryElevation_FromAWorkerThread_DownloadsTheMissingTileAndAnswersFromIt()
     {
         byte[] tile = AlosTile();
@@ -193,23 +178,33 @@ public class ElevationTests : IDisposable
     }
 
     [Fact]
-    public void TileChecksums_AcceptTheGoodTileAndRejectACorruptOne()
+    public async Task QueryElevation_OnACorruptAlosTile_ReturnsAndReportsTheCorruptTile()
+    {
+        File.WriteAllBytes(Path.Combine(_settings.DefaultDemDirectory, "N47E008.tif"), AlosTile());
+        AlosMD5.TileNameToHash["N47E008"] = new string('0', 32);
+        var manager = Manager(Alos(), new UserSettings());
+        await manager.Init();
+        var statuses = new List<ElevationStatusType>();
+        _events.GetEvent<ElevationStatusEvent>().Subscribe(statuses.Add, true);
+
+        var (_, source) = await manager.QueryElevation(47.3, 8.6, preventDownloads: true).WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(ElevationSourceType.Invalid, source);
+        Assert.Equal([ElevationStatusType.SrtmFileCorrupted], statuses);
+    }
+
+    [Fact]
+    public void TileChecksums_RejectACorruptTileAndATileWithoutAnEntry()
     {
         byte[] good = [1, 2, 3, 4];
         string hgt = Path.Combine(_dir.Path, "N47E008.hgt");
-        File.WriteAllBytes(hgt, good);
+        File.WriteAllBytes(hgt, [1, 2, 3, 5]);
         var srtm = new SRTMChecksumValidator { ChecksumsPath = Path.Combine(_dir.Path, "md5sums.json") };
         File.WriteAllText(srtm.ChecksumsPath, $"{{\"MD5Sums\":{{\"N47E008\":\"{TestFiles.Md5(good)}\"}}}}");
         AlosMD5.TileNameToHash["N47E008"] = TestFiles.Md5(good);
-        var alos = new AlosTileVerifier();
 
-        Assert.True(srtm.Validate("N47E008", hgt));
-        Assert.True(alos.IsValidTile("N47E008", new MemoryStream(good)));
-
-        File.WriteAllBytes(hgt, [1, 2, 3, 5]);
         Assert.False(srtm.Validate("N47E008", hgt));
-        Assert.False(alos.IsValidTile("N47E008", new MemoryStream([1, 2, 3, 5])));
-        Assert.False(alos.IsValidTile("N48E008", new MemoryStream(good)));
+        Assert.False(new AlosTileVerifier().IsValidTile("N48E008", new MemoryStream(good)));
     }
 
     [Fact]

@@ -125,10 +125,10 @@ namespace BRAVEBEX.Maps.Elevation
             foreach (var elevationSceneRasterFile in activeRasterLayers)
             {
                 RasterLayer mapLayer = elevationSceneRasterFile.BoundsVisualizingMapLayer;
-                mapLayer.Name = _layerIdentifier;
+                mapLayer.Id = _layerIdentifier;
                 mapLayer.IsVisible = elevationSceneRasterFile.IsVisualized;
                 RasterLayer sceneLayer = elevationSceneRasterFile.BoundsVisualizingSceneLayer;
-                sceneLayer.Name = _layerIdentifier;
+                sceneLayer.Id = _layerIdentifier;
                 sceneLayer.IsVisible = elevationSceneRasterFile.IsVisualized;
                 _esriModels.AddOperationalLayer(mapLayer, sceneLayer);
                 tasks.Add(mapLayer.LoadAsync());

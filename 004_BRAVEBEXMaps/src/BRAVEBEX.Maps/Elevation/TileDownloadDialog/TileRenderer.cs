@@ -139,7 +139,7 @@ namespace BRAVEBEX.Maps.Elevation.TileDownloadDialog
             {
                 // Get the appropriate elevation tile (from the event arguments) and update the attributes accordingly
                 var selectedGraphic = _srtmTileOverlay.Graphics
-                    .Where(curGraphic => ((QSGraphic)curGraphic).Attributes["TileName"]?.ToString()?.Contains(tileName) ?? false)
+                    .Where(curGraphic => curGraphic.Attributes["TileName"]?.ToString()?.Contains(tileName) ?? false)
                     .FirstOrDefault();
                 if (selectedGraphic != null)
                 {
@@ -196,7 +196,7 @@ namespace BRAVEBEX.Maps.Elevation.TileDownloadDialog
                         coords4
                     };
 
-                    QSGraphic srtmPolyGraphic = new QSGraphic
+                    Graphic srtmPolyGraphic = new QSGraphic
                     {
                         Geometry = new Polygon(graphicCornerPoints)
                     };
@@ -222,7 +222,7 @@ namespace BRAVEBEX.Maps.Elevation.TileDownloadDialog
             }
             if (identifyResults != null && identifyResults.Graphics.Count > 0)
             {
-                QSGraphic selectedGraphic = (QSGraphic)identifyResults.Graphics[0];
+                Graphic selectedGraphic = identifyResults.Graphics[0];
                 string graphicName = selectedGraphic?.Attributes["TileName"]?.ToString() ?? "";
                 if(selectedGraphic?.Attributes["Status"]?.ToString()?.Equals(TileDownloadStatusToString(TileDownloadStatus.Downloaded)) == true)
                 {

@@ -430,6 +430,14 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 							_loadingTileIds.Remove(tileIds[i]);
 						}
 					}
+					//a required tile that gave no image (missing, corrupt or unparsable file) won't give one on a retry either
+					foreach (var (taskStatus, tileImage) in tasks.Select(task => task.Result))
+					{
+						if (tileImage == null)
+						{
+							return (taskStatus, elevation);
+						}
+					}
 				}
 				if(!AllAvailable(tileImages, requireds))
 				{

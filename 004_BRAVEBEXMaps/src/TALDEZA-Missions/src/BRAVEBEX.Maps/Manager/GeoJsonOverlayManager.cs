@@ -216,12 +216,12 @@ namespace BRAVEBEX.Maps.Manager
                         graphic1.Attributes.Add("Feature", FeatureData);
                         graphic1.Attributes.Add("Model", new ShapeGraphicModel());
                         if (properties.ContainsKey("Tracking ID"))
-                            graphic1.Attributes.Add("id", properties.Value<string>("Tracking ID"));
+                            ((Graphic)graphic1).Attributes.Add("id", properties.Value<string>("Tracking ID"));
                         if (properties.ContainsKey("type"))
                         {
                             if (feature.properties.type == "track")
                             {
-                                graphic1.Attributes.Add("type", "track");
+                                ((Graphic)graphic1).Attributes.Add("type", "track");
                                 graphic1.IsVisible = false;
                                 GenericSymbols.Graphics.Add(graphic1);
                             }
@@ -230,7 +230,7 @@ namespace BRAVEBEX.Maps.Manager
                         {
                             //If the _style field is passed in create a key-value in the attribute's list using the string that's passed through the _style field.
                             string sidc = properties["_style"].Value<string>("code");
-                            graphic1.Attributes.Add("sidc", sidc);
+                            ((Graphic)graphic1).Attributes.Add("sidc", sidc);
                             MilSpecSymbols.Graphics.Add(graphic1);
                         }
                         else if(!properties.ContainsKey("type"))

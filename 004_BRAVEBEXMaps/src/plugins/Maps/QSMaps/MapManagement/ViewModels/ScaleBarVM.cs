@@ -350,7 +350,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
             FlatConversion fc = new FlatConversion(beginnMapPoint, 0);
             var mp1 = FlatPoint.FromGeoPosition(beginnMapPoint, fc);
             var mp2 = FlatPoint.FromGeoPosition(finishMapPoint, fc);
-            return Math.Abs(mp1.y - mp2.y);
+            return Math.Abs(mp1.x - mp2.x);
         }
 
         public void OnFlightPlanElementEditingActive(bool isEditingEnabled)
