@@ -141,7 +141,7 @@ namespace RuntimeCoreNet.GeneratedWrappers
         {
             var viewpoint = Viewpoint.CreateFromCore(GetCurrentViewpoint(ViewpointType.CenterAndScale));
             var centre = viewpoint?.TargetGeometry?.Extent.GetCenter() ?? new MapPoint(0, 0);
-            var spatialReference = (Map?.Wrapper as Map)?.SpatialReference ?? centre.SpatialReference;
+            var spatialReference = Esri.ArcGISRuntime.Geometry.SpatialReference.CreateFromCore(SpatialReference) ?? centre.SpatialReference;
             // without a scale of its own the view shows about the whole world (1:100 000 000)
             double scale = viewpoint?.TargetScale > 0 ? viewpoint.TargetScale : Scale > 0 ? Scale : 100_000_000;
             return (centre, scale * 0.0254 / 96 / (spatialReference?.Wkid == 4326 ? 111_320 : 1), spatialReference);

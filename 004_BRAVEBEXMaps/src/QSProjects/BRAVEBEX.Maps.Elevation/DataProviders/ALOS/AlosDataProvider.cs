@@ -402,6 +402,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 				if(tasks.Any())
 				{
 					await Task.WhenAll(tasks);
+					ElevationTileFileStatus? failedStatus = null;
 					foreach (var task in tasks)
 					{
 						var (taskStatus, tileImage) = await task;
@@ -422,6 +423,11 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 								}
 							}
 						}
+						else
+						{
+							//a required tile that gave no image (missing, corrupt or unparsable file) won't give one on a retry either
+							failedStatus ??= taskStatus;
+						}
 					}
 					lock (_loadedTilesLock)
 					{
@@ -430,13 +436,9 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 							_loadingTileIds.Remove(tileIds[i]);
 						}
 					}
-					//a required tile that gave no image (missing, corrupt or unparsable file) won't give one on a retry either
-					foreach (var (taskStatus, tileImage) in tasks.Select(task => task.Result))
+					if (failedStatus != null)
 					{
-						if (tileImage == null)
-						{
-							return (taskStatus, elevation);
-						}
+						return (failedStatus.Value, elevation);
 					}
 				}
 				if(!AllAvailable(tileImages, requireds))
