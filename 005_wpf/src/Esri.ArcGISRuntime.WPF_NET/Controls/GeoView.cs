@@ -538,7 +538,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             {
                 await OnUnloadedAsync();
                 await OnLoadedAsync();
-            }).Task;
+            }).Task.Unwrap();
         }
 
         void IDxSurfaceSource.OnDrawException(string errorContext, Exception ex)

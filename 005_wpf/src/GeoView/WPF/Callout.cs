@@ -224,7 +224,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             path.Figures.Add(figure);
             szr.Data = path;
 
-            szr.Margin = new Thickness(leaderLeft ? -_leaderHeight : 0, leaderDown ? -_leaderHeight : 0, leaderRight ? -_leaderHeight : 0, leaderUp ? -_leaderHeight : 0);
+            szr.Margin = new Thickness(leaderLeft ? -_leaderHeight : 0, leaderUp ? -_leaderHeight : 0, leaderRight ? -_leaderHeight : 0, leaderDown ? -_leaderHeight : 0);
 
             // If a leader position is specified, shift the full content area to point at the right part of the control
             var margin = new Thickness(0);
@@ -238,11 +238,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
             else if (leaderDown)
             {
-                margin = new Thickness(-middle, _leaderHeight, -middle, -contentSize.Height - _leaderHeight);
+                margin = new Thickness(-middle, -contentSize.Height - _leaderHeight, -(contentSize.Width - middle), _leaderHeight);
             }
             else if (leaderUp)
             {
-                margin = new Thickness(-middle, -contentSize.Height - _leaderHeight, -(contentSize.Width - middle), _leaderHeight);
+                margin = new Thickness(-middle, _leaderHeight, -middle, -contentSize.Height - _leaderHeight);
             }
             else if (position == CalloutLeaderPosition.None)
             {

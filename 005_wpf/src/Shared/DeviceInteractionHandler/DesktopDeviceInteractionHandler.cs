@@ -64,8 +64,8 @@ namespace Esri.ArcGISRuntime.UI
                 _eventElement.ManipulationDelta -= ManipulationDelta;
                 _eventElement.ManipulationCompleted -= ManipulationCompleted;
 
-                _eventElement.KeyDown -= KeyDown;
-                _eventElement.KeyUp -= KeyUp;
+                _eventElement.PreviewKeyDown -= KeyDown;
+                _eventElement.PreviewKeyUp -= KeyUp;
 
                 _eventElement.StylusSystemGesture -= StylusSystemGesture;
                 _eventElement.StylusOutOfRange -= StylusOutOfRange;

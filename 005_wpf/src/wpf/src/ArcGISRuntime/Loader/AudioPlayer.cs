@@ -55,14 +55,14 @@ internal class AudioPlayer : BaseAudioPlayer
         {
             if (s is MediaPlayer player)
             {
-                player.MediaFailed -= onMediaFailed;
-                player.MediaOpened -= onMediaReady;
-                player.BufferingStarted -= onMediaReady;
-
                 if (player.NaturalDuration.HasTimeSpan)
                 {
                     if (player.NaturalDuration.TimeSpan.TotalSeconds > 0)
                     {
+                        player.MediaFailed -= onMediaFailed;
+                        player.MediaOpened -= onMediaReady;
+                        player.BufferingStarted -= onMediaReady;
+
                         _timer.Tick += OnTimerTick;
                         _totalDuration = player.NaturalDuration.TimeSpan.TotalSeconds;
                         
