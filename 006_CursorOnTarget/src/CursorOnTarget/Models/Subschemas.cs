@@ -77,11 +77,9 @@ public class Image
         try
         {
             var imageBytes = Convert.FromBase64String(this.Content);
-            using (var ms = new MemoryStream(imageBytes))
-            {
-                var image = System.Drawing.Image.FromStream(ms);
-                return image;
-            }
+            var ms = new MemoryStream(imageBytes);
+            var image = System.Drawing.Image.FromStream(ms);
+            return image;
         }
         catch (Exception)
         {

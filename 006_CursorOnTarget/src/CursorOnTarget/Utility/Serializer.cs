@@ -12,6 +12,9 @@ namespace CursorOnTarget.Utility
 {
     public static partial class Serializer
     {
+        private static readonly XmlSerializer DetailSerializer = new(typeof(Models.Detail), new XmlRootAttribute("detail"));
+        private static readonly XmlSerializer EventSerializer = new(typeof(Event), new XmlRootAttribute("event"));
+
         private static TakMessage? EventToTakMessage(Event cotEvent)
         {
             try
@@ -153,7 +156,7 @@ namespace CursorOnTarget.Utility
                 {
                     try
                     {
-                        XmlSerializer serializer = new(typeof(Models.Detail), new XmlRootAttribute("detail"));
+                        XmlSerializer serializer = DetailSerializer;
                         using StringReader sr = new("<detail>" + takMessage.CotEvent.Detail.XmlDetail + "</detail>");
                         if (serializer.Deserialize(sr) is Models.Detail deserialized)
                         {
@@ -299,7 +302,7 @@ namespace CursorOnTarget.Utility
 
             try
             {
-                XmlSerializer serializer = new(typeof(Event), rootAttribute ?? new XmlRootAttribute("event"));
+                XmlSerializer serializer = rootAttribute == null ? EventSerializer : new(typeof(Event), rootAttribute);
                 using StringReader sr = new(ElementNewlineRegex().Replace(packet, ">$1<"));
                 if (serializer.Deserialize(sr) is Event xmlResult)
                 {
