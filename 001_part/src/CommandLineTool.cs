@@ -50,7 +50,7 @@ namespace QSCommandLine
                     }
                     else
                     {
-                        arg = arg + currentArg;
+                        arg = arg == string.Empty ? currentArg : arg + " " + currentArg;
                     }
                 }
 

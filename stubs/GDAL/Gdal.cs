@@ -78,6 +78,12 @@ namespace OSGeo.GDAL
 			MemoryFiles[utf8_path] = bytes;
 		}
 
+		// Frees a /vsimem/ file; a dataset already opened from it keeps the bytes it was opened with.
+		public static int Unlink(string utf8_path)
+		{
+			return MemoryFiles.TryRemove(utf8_path, out _) ? 0 : -1;
+		}
+
 		public static Dataset Open(string utf8_path, Access eAccess)
 		{
 			byte[]? bytes;

@@ -194,6 +194,24 @@ public class ElevationTests : IDisposable
     }
 
     [Fact]
+    public async Task FetchElevation_WithTheMainTileLoadedAndTheNorthTileStillToLoad_IsAvailable()
+    {
+        byte[] tile = AlosTile();
+        foreach (string name in new[] { "N47E008", "N48E008" })
+        {
+            File.WriteAllBytes(Path.Combine(_settings.DefaultDemDirectory, name + ".tif"), tile);
+            AlosMD5.TileNameToHash[name] = TestFiles.Md5(tile);
+        }
+        var alos = Alos();
+        TileId main = new(47, 8), north = new(48, 8);
+        await alos.FetchElevationAsync(main, north, TileId.Invalid, TileId.Invalid, false, false, false, 47.3, 8.6);
+
+        var (status, _) = await alos.FetchElevationAsync(main, north, TileId.Invalid, TileId.Invalid, true, false, false, 47.9, 8.6);
+
+        Assert.Equal(ElevationTileFileStatus.AVAILABLE, status);
+    }
+
+    [Fact]
     public void TileChecksums_RejectACorruptTileAndATileWithoutAnEntry()
     {
         byte[] good = [1, 2, 3, 4];
@@ -222,6 +240,7 @@ public class ElevationTests : IDisposable
 
         Assert.Equal(ElevationSourceType.CustomDEMFile, source);
         Assert.Equal(1000 + 2 * 4 + 2, elevation);
+        Assert.Throws<ApplicationException>(() => OSGeo.GDAL.Gdal.Open("/vsimem/" + dem, OSGeo.GDAL.Access.GA_ReadOnly));
 
         var removed = new List<string>();
         _events.GetEvent<CustomElevationFileRemoved>().Subscribe(removed.Add, true);

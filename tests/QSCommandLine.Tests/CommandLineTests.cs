@@ -33,7 +33,7 @@ public class CommandLineTests
     {
         var parsed = Parse("--name=a", "b", "--verbose");
 
-        Assert.Equal(new KeyValuePair<string, string>[] { new("name", "ab"), new("verbose", "") }, parsed);
+        Assert.Equal(new KeyValuePair<string, string>[] { new("name", "a b"), new("verbose", "") }, parsed);
         Assert.False(CommandLineTool.IsHeadless);
     }
 

@@ -36,13 +36,13 @@ public readonly record struct TileId
         return $"{(Lat < 0 ? "S" : "N")}{Math.Abs(Lat):D2}{(Lon < 0 ? "W" : "E")}{Math.Abs(Lon):D3}";
     }
 
-    public (TileId neighbourSouth, TileId neighbourEast, TileId neighbourSouthEast) GetNeighboringTiles()
+    public (TileId neighbourNorth, TileId neighbourEast, TileId neighbourNorthEast) GetNeighboringTiles()
     {
         int lonNextEast = (Lon == 179) ? -180 : (Lon + 1);
-        int latNextSouth = (Lat + 1);
-        var neighbourSouth = new TileId((short)latNextSouth, Lon);
+        int latNextNorth = (Lat + 1);
+        var neighbourNorth = new TileId((short)latNextNorth, Lon);
         var neighbourEast = new TileId(Lat, (short)lonNextEast);
-        var neighbourSouthEast = new TileId((short)latNextSouth, (short)lonNextEast);
-        return (neighbourSouth, neighbourEast, neighbourSouthEast);
+        var neighbourNorthEast = new TileId((short)latNextNorth, (short)lonNextEast);
+        return (neighbourNorth, neighbourEast, neighbourNorthEast);
     }
 }

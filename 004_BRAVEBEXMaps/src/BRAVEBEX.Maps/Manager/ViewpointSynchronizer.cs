@@ -26,6 +26,8 @@ namespace BRAVEBEX.Maps.Manager
 					IsMagnifierEnabled = false,
 					IsRotateEnabled = false
 				};
+				this.mapView.ViewpointChanged += OnViewpointChanged;
+				this.mapView.NavigationCompleted += OnNavigationComplete;
 			}
 
 			if (sceneView != null)
@@ -35,6 +37,8 @@ namespace BRAVEBEX.Maps.Manager
 				{
 					IsFlickEnabled = false,
 				};
+				this.sceneView.ViewpointChanged += OnViewpointChanged;
+				this.sceneView.NavigationCompleted += OnNavigationComplete;
 			}
 
 		}

@@ -268,8 +268,8 @@ namespace BRAVEBEX.Maps.Basemaps
             }
             try
             {
-                var (latitude, longitude, scale) = Encodings.DecodePosition(lastPos);
-                LastLocation = new MapPoint(latitude, longitude, QSSpatialReferences.Wgs84);
+                var (longitude, latitude, scale) = Encodings.DecodePosition(lastPos);
+                LastLocation = new MapPoint(longitude, latitude, QSSpatialReferences.Wgs84);
                 LastPositionScale = scale;
                 if (LastPositionScale > 100000000)
                 {

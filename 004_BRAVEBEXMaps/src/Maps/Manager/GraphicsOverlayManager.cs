@@ -763,7 +763,7 @@ namespace BRAVEBEX.Maps.Manager
 
         private static GraphicsOverlay FindGraphicsOverlay(GeoView view, QSOverlayType layerID)
         {
-            var overlays = view.GraphicsOverlays;
+            var overlays = view?.GraphicsOverlays;
             if (overlays == null)
             {
                 return null;

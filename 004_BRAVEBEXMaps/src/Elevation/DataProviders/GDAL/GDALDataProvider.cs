@@ -79,6 +79,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.GDAL
 						var memoryFilePath = "/vsimem/" + filePath;
 						Gdal.FileFromMemBuffer(memoryFilePath, bytes);
 						context.Dataset = Gdal.Open(memoryFilePath, Access.GA_ReadOnly);
+						Gdal.Unlink(memoryFilePath);
 					}
 					else
 					{

@@ -668,6 +668,10 @@ namespace BRAVEBEX.Maps.Manager
 					stuffs.MapLayer.IsVisible = layer.IsVisible;
 					stuffs.SceneLayer.IsVisible = layer.IsVisible;
 				}
+				else
+				{
+					await ApplyFileToMapAndScene(layer);
+				}
 			}
 			else if (e.PropertyName == nameof(layer.NoDataValue))
 			{

@@ -159,6 +159,7 @@ namespace BRAVEBEX.Maps.MapCreation.Manager
 			catch(Exception e)
 			{
                 logger.Error("Error storing offline map: " + e.Message);
+				throw;
 			}
 		}
 

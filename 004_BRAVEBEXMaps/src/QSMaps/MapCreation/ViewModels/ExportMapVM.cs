@@ -114,7 +114,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 
 		public async Task DownloadExportMap(ExportModel expoModel, Geometry areaOfInterest, LevelOfDetail lodMin, LevelOfDetail lodMax)
 		{
-			
+			bool downloaded = false;
 			try
 			{
 				TaskbarProgressStatus = TaskbarItemProgressState.Normal;
@@ -142,6 +142,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 
 				DownloadProgressPercentage = (double)100;
 				DownloadProgressInfo = "";
+				downloaded = true;
 			}
 			catch (Exception e)
 			{
@@ -165,7 +166,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 			}
 			finally
 			{
-                if (_exportTileCacheJob?.Status != Esri.ArcGISRuntime.Tasks.JobStatus.Failed)
+                if (downloaded)
                 {
                     TaskbarProgressStatus = TaskbarItemProgressState.None;
                     string message = string.Format(Language.ExportMapVM_OfflineMapFolderInfo, ExportedMapName, ExportMapManager.GetMapFolder());
@@ -187,9 +188,9 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 		{
 			if (basemapDescriptor.Name == Language.BasemapManager_WorldImagery) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
 			if (basemapDescriptor.Name == Language.BasemapManager_WorldImageryWithLabels) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
-			if (basemapDescriptor.Name == Language.BasemapManager_WorldStreets) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
+			if (basemapDescriptor.Name == Language.BasemapManager_WorldStreets) return "https://tiledbasemaps.arcgis.com/arcgis/rest/services/World_Street_Map/MapServer";
 			if (basemapDescriptor.Name == Language.BasemapManager_TerrainWithLabels) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
-			if (basemapDescriptor.Name == Language.BasemapManager_Topographic) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
+			if (basemapDescriptor.Name == Language.BasemapManager_Topographic) return "https://tiledbasemaps.arcgis.com/arcgis/rest/services/World_Topo_Map/MapServer";
 			if (basemapDescriptor.Name == Language.BasemapManager_OpenStreetMap) return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";
 
 			return "https://ibasemaps-api.arcgis.com/arcgis/rest/services/World_Imagery/MapServer";

@@ -315,7 +315,7 @@ namespace BRAVEBEX.Maps.MapManagement.Services
 		public bool ConvertScreenToMapPosition(Point point, UIElement uiElement, out GeoPosition mapPosition)
 		{
 			mapPosition = new GeoPosition();
-			Point p = _mapView.TranslatePoint(point, uiElement);
+			Point p = uiElement.TranslatePoint(point, _mapView);
 			MapPoint mapPoint = _mapView.ScreenToLocation(p);
 			if (mapPoint != null)
 			{

@@ -695,6 +695,10 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
 					geoPointsList.Add(geoPoints);
 					}
 				}
+			else if (geometry is MapPoint point)
+				{
+				geoPointsList.Add(new List<GeoPosition> { new GeoPosition(point.Y, point.X, 0) });
+				}
 
 			return geoPointsList;
 			}

@@ -449,6 +449,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 
 			if(AllAvailable(tileImages, requireds))
 			{
+				status = ElevationTileFileStatus.AVAILABLE;
 				elevation = AlosTileReader.GetHeightInterpolated(
 					tileImages[0], tileImages[1], tileImages[2], tileImages[3],
 					lat, lon);
