@@ -1,6 +1,5 @@
 using P1.ImageSdk;
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Numerics;
 
@@ -53,14 +52,7 @@ namespace BRAVEBEX.PostProcessing.PhaseOne_ImageSDK {
                     break;
                 }
 
-                var timer = Stopwatch.StartNew();
-
                 bool generateSucceeded = ConvertAndWriteImage(srcImgPath, destImgPath);
-
-                timer.Stop();
-
-                long wallclockMilliseconds = timer.ElapsedMilliseconds;
-                long wallclockSeconds = wallclockMilliseconds / 1000;
 
                 if (!generateSucceeded) {
                     Console.Error.WriteLine("Failed: " + srcImgPath);
