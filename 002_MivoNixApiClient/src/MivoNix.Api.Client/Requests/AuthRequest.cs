@@ -31,7 +31,7 @@ namespace MivoNix.Api.Client.Requests
                 if (string.IsNullOrEmpty(username) || password == null)
                     throw new ArgumentNullException("Username and password must be specified.");
 
-                var disco = new Dictionary<string, string>()
+                var tokenRequestForm = new Dictionary<string, string>()
                 {
                     { "grant_type", "password" },
                     { "username", username },
@@ -43,7 +43,7 @@ namespace MivoNix.Api.Client.Requests
 
                 var httpResponse = await httpClient.PostAsync(
                     new Uri(tokenEndpoint, UriKind.Absolute),
-                    new FormUrlEncodedContent(disco));
+                    new FormUrlEncodedContent(tokenRequestForm));
 
                 if (httpResponse.StatusCode != HttpStatusCode.OK)
                 {
