@@ -357,13 +357,13 @@ namespace Cpp.CLI {
         public unsafe List<SimResultManaged> RunSimulation(FCS_WPv3_LIST_Managed waypoints, FCS_Init_Values_Managed initValues, int stepsToSkip)
         {
             List<SimResultManaged> result = SimulationModule.RunSimulation(_impl, waypoints, initValues, stepsToSkip, 0f);
-            GC.KeepAlive((object) this);
+            GC.KeepAlive(this);
             return result;
         }
         public unsafe List<SimResultManaged> RunSimulation(FCS_WP_LIST_Managed waypoints, FCS_Init_Values_Managed initValues, int stepsToSkip)
         {
            List<SimResultManaged> result = SimulationModule.RunSimulation(_impl, waypoints, initValues, stepsToSkip);
-           GC.KeepAlive((object) this);
+           GC.KeepAlive(this);
            return result;
         }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
@@ -382,7 +382,7 @@ namespace Cpp.CLI {
         {
             Dispose(true);
             GC.SuppressFinalize(this);
-            GC.KeepAlive((object) this);
+            GC.KeepAlive(this);
         }
    }
 }

@@ -23,7 +23,7 @@ namespace CrtImplementationDetails {
       private Exception _nestedException;
       protected ModuleLoadExceptionHandlerException(SerializationInfo info, StreamingContext context) : base(info, context) {
          NestedException = (Exception)info.GetValue("NestedException", typeof(Exception));
-         GC.KeepAlive((object) this);
+         GC.KeepAlive(this);
       }
 
       public ModuleLoadExceptionHandlerException(string message, Exception innerException, Exception nestedException) : base(message, innerException) {
@@ -49,7 +49,7 @@ namespace CrtImplementationDetails {
          string arg = text3 ?? string.Empty;
          text[3] = arg;
          string result2 = string.Format("\n{0}: {1}\n--- Start of primary exception ---\n{2}\n--- End of primary exception ---\n\n--- Start of nested exception ---\n{3}\n--- End of nested exception ---\n", text);
-         GC.KeepAlive((object)this);
+         GC.KeepAlive(this);
          return result2;
       }
 
@@ -57,7 +57,7 @@ namespace CrtImplementationDetails {
       public override void GetObjectData(SerializationInfo info, StreamingContext context) {
          base.GetObjectData(info, context);
          info.AddValue("NestedException", this.NestedException, typeof(Exception));
-         GC.KeepAlive((object)this);
+         GC.KeepAlive(this);
       }
 
    }
@@ -72,7 +72,7 @@ namespace CrtImplementationDetails {
          try {
             RuntimeHelpers.PrepareConstrainedRegions();
             Monitor.Enter(@lock, ref lockTaken);
-            RuntimeHelpers.PrepareDelegate((Delegate)handler);
+            RuntimeHelpers.PrepareDelegate(handler);
             Push(handler);
          }
          finally {
