@@ -40,17 +40,16 @@ namespace CrtImplementationDetails {
       }
 
       public override string ToString() {
-         string[] text = new string[4];
-         string text2 = base.InnerException?.ToString() ?? string.Empty;
-         string text3 = this.NestedException?.ToString() ?? string.Empty;
-         text[0] = this.GetType().ToString();
-         text[1] = this.Message ?? string.Empty;
-         text[2] = text2 ?? string.Empty;
-         string arg = text3 ?? string.Empty;
-         text[3] = arg;
-         string result2 = string.Format("\n{0}: {1}\n--- Start of primary exception ---\n{2}\n--- End of primary exception ---\n\n--- Start of nested exception ---\n{3}\n--- End of nested exception ---\n", text);
+         string[] args = new string[4];
+         string innerText = base.InnerException?.ToString() ?? string.Empty;
+         string nestedText = this.NestedException?.ToString() ?? string.Empty;
+         args[0] = this.GetType().ToString();
+         args[1] = this.Message ?? string.Empty;
+         args[2] = innerText;
+         args[3] = nestedText;
+         string result = string.Format(formatString, args);
          GC.KeepAlive(this);
-         return result2;
+         return result;
       }
 
       [SecurityCritical]
@@ -104,8 +103,7 @@ namespace CrtImplementationDetails {
             RuntimeHelpers.PrepareConstrainedRegions();
             Monitor.Enter(@lock, ref lockTaken);
             for (IEnumerator enumerator = GetEnumerator(); enumerator.MoveNext(); ) {
-               object? current = enumerator.Current;
-               ((EventHandler)current!)(source, arguments);
+               ((EventHandler)enumerator.Current!)(source, arguments);
             }
          }
          finally {
