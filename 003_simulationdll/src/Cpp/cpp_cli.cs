@@ -367,14 +367,7 @@ namespace Cpp.CLI {
            return result;
         }
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
-            if (disposing)
-            {
-                Destroy();
-            }
-            else
-            {
-                Destroy();
-            }
+            Destroy();
         }
 
         ~CSimInterface() => Dispose(false);
