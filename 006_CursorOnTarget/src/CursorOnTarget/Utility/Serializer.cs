@@ -156,9 +156,8 @@ namespace CursorOnTarget.Utility
                 {
                     try
                     {
-                        XmlSerializer serializer = DetailSerializer;
                         using StringReader sr = new("<detail>" + takMessage.CotEvent.Detail.XmlDetail + "</detail>");
-                        if (serializer.Deserialize(sr) is Models.Detail deserialized)
+                        if (DetailSerializer.Deserialize(sr) is Models.Detail deserialized)
                         {
                             cotEvent.Detail = deserialized;
                         }
@@ -314,10 +313,6 @@ namespace CursorOnTarget.Utility
                     return result;
                 }
             }
-            catch (InvalidOperationException e)
-            {
-                var inner = e.InnerException;
-            }
             catch (Exception)
             { }
 
@@ -341,10 +336,6 @@ namespace CursorOnTarget.Utility
                         return tmEvent;
                     }
                 }
-            }
-            catch (InvalidOperationException e)
-            {
-                var inner = e.InnerException;
             }
             catch (Exception)
             { }

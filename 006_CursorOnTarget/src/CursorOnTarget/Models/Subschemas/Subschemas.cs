@@ -78,8 +78,7 @@ public class Image
         {
             var imageBytes = Convert.FromBase64String(this.Content);
             var ms = new MemoryStream(imageBytes);
-            var image = System.Drawing.Image.FromStream(ms);
-            return image;
+            return System.Drawing.Image.FromStream(ms);
         }
         catch (Exception)
         {
