@@ -1834,7 +1834,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
         {
             if (IsGeometryEditorStarted)
             {
-                if (DeviceInteractionHandler.IsModifierKeyPressed("Shift"))
+                if (DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.ShiftKeyName))
                 {
                     return false;
                 }

@@ -501,7 +501,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
         {
           if (CurrentInteractionOptions.CanZoom)
           {
-            if (DeviceInteractionHandler.IsModifierKeyPressed("Control"))
+            if (DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.ControlKeyName))
             {
               CoreReference.InteractionZoomOutAnimated(TransformToDrawSurface(screenLocation), CurrentInteractionOptions.ZoomFactor);
             }
@@ -645,7 +645,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
         if (!CoreReference.IsInteracting && ActiveManipulation == CurrentManipulation.None)
         {
           if (_zoomBoxPart != null && SpatialReference != null && CoreReference.Scale > 0 &&
-            DeviceInteractionHandler.IsModifierKeyPressed("Shift") && CurrentInteractionOptions.CanZoom &&
+            DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.ShiftKeyName) && CurrentInteractionOptions.CanZoom &&
             (device.Type != DeviceType.Pen || device.PointingDeviceButton == DeviceIndependentPointingDevice.Button.Left))
           {
             // Set the manipulation to zoom box only if the pen is the pointing device and the pen is in the left
@@ -680,8 +680,8 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
           return true;
         }
-        else if (ActiveManipulation == CurrentManipulation.None && !DeviceInteractionHandler.IsModifierKeyPressed("Control")
-                 && !DeviceInteractionHandler.IsModifierKeyPressed("Alt") || ActiveManipulation == CurrentManipulation.PanZoomRotate)
+        else if (ActiveManipulation == CurrentManipulation.None && !DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.ControlKeyName)
+                 && !DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.AltKeyName) || ActiveManipulation == CurrentManipulation.PanZoomRotate)
         {
           // Pan and flick.
           if (0 != translateX || 0 != translateY)
@@ -762,7 +762,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
           if (!double.IsInfinity(scaleFactor) && !double.IsNaN(scaleFactor))
           {
             // Invert the scale factor if the Ctrl key is currently pressed.
-            if (DeviceInteractionHandler.IsModifierKeyPressed("Control"))
+            if (DeviceInteractionHandler.IsModifierKeyPressed(UserInteractionHandler.ControlKeyName))
               scaleFactor = 1 / scaleFactor;
 
             if (!CurrentInteractionOptions.CanPan)
@@ -910,10 +910,10 @@ namespace Esri.ArcGISRuntime.UI.Controls
     }
 
     // Keys that cause continuous panning 
-    private static string[] s_ContinuousPanKeys = new string[] { "Left", "Right", "Up", "Down" };
+    private static string[] s_ContinuousPanKeys = new string[] { UserInteractionHandler.LeftKeyName, UserInteractionHandler.RightKeyName, UserInteractionHandler.UpKeyName, UserInteractionHandler.DownKeyName };
 
     // Keys that cause continuous zooming
-    private static string[] s_ContinuousZoomKeys = new string[] { "Add", "Subtract" };
+    private static string[] s_ContinuousZoomKeys = new string[] { UserInteractionHandler.AddKeyName, UserInteractionHandler.SubtractKeyName };
     private bool isRepeatNavigating = false;
 
     /// <summary>
@@ -950,12 +950,12 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
       if (CurrentInteractionOptions.CanZoom)
       {
-        if (DeviceInteractionHandler.IsKeyPressed("Add"))
+        if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.AddKeyName))
         {
           zoomRatio = 1 / ContinuousZoomSpeed;
           hadEffect = true;
         }
-        else if (DeviceInteractionHandler.IsKeyPressed("Subtract"))
+        else if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.SubtractKeyName))
         {
           zoomRatio = ContinuousZoomSpeed;
           hadEffect = true;
@@ -964,25 +964,25 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
       if (CurrentInteractionOptions.CanPan)
       {
-        if (DeviceInteractionHandler.IsKeyPressed("Up"))
+        if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.UpKeyName))
         {
           panY += 1;
           hadEffect = true;
         }
 
-        if (DeviceInteractionHandler.IsKeyPressed("Down"))
+        if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.DownKeyName))
         {
           panY -= 1;
           hadEffect = true;
         }
 
-        if (DeviceInteractionHandler.IsKeyPressed("Left"))
+        if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.LeftKeyName))
         {
           panX += 1;
           hadEffect = true;
         }
 
-        if (DeviceInteractionHandler.IsKeyPressed("Right"))
+        if (DeviceInteractionHandler.IsKeyPressed(UserInteractionHandler.RightKeyName))
         {
           panX -= 1;
           hadEffect = true;
