@@ -97,7 +97,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             var contentSize = GetContentSize();
             var size = new Size(Math.Max(MinWidth, contentSize.Width), Math.Max(MinHeight, contentSize.Height));
 
-            if (GetTemplateChild("PART_Border") is not Path szr)
+            if (GetTemplateChild("PART_Border") is not Path border)
             {
                 // Control hasn't been rendered yet - no action required.
                 return;
@@ -109,18 +109,18 @@ namespace Esri.ArcGISRuntime.UI.Controls
             var leaderRight = position == CalloutLeaderPosition.Right;
             var leaderDown = position == CalloutLeaderPosition.Lower;
             var leaderLeft = position == CalloutLeaderPosition.Left;
+            var boxLeft = 0d;
             var boxTop = 0d;
-            var boxBottom = 0d;
             var boxRight = size.Width;
-            var boxLeft = size.Height;
+            var boxBottom = size.Height;
             if (leaderUp)
             {
+                boxTop += _leaderHeight;
                 boxBottom += _leaderHeight;
-                boxLeft += _leaderHeight;
             }
             else if (leaderLeft)
             {
-                boxTop += _leaderHeight;
+                boxLeft += _leaderHeight;
                 boxRight += _leaderHeight;
             }
 
@@ -128,13 +128,13 @@ namespace Esri.ArcGISRuntime.UI.Controls
             if (leaderLeft || leaderRight)
             {
                 middle = (size.Height / 2) + _verticalShift;
-                minBound = boxBottom;
-                maxBound = boxLeft;
+                minBound = boxTop;
+                maxBound = boxBottom;
             }
             else
             {
                 middle = (size.Width / 2) + _horizontalShift;
-                minBound = boxTop;
+                minBound = boxLeft;
                 maxBound = boxRight;
             }
 
@@ -145,10 +145,10 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
             // Top Left Corner (user shape is adjusted up to pointer height when leader position is up)
             var startRadius = (leaderUp || leaderLeft) ? Math.Max(0, Math.Min(2, leaderStart - minBound)) : 2;
-            figure.StartPoint = new Point(boxTop, boxBottom + startRadius);
+            figure.StartPoint = new Point(boxLeft, boxTop + startRadius);
             figure.Segments.Add(new ArcSegment
             {
-                Point = new Point(boxTop + startRadius, boxBottom),
+                Point = new Point(boxLeft + startRadius, boxTop),
                 Size = new Size(startRadius, startRadius),
                 RotationAngle = 90.0,
                 SweepDirection = SweepDirection.Clockwise,
@@ -156,17 +156,17 @@ namespace Esri.ArcGISRuntime.UI.Controls
             // Top Leader
             if (leaderUp)
             {
-                figure.Segments.Add(new LineSegment { Point = new Point(leaderStart, boxBottom) });
-                figure.Segments.Add(new LineSegment { Point = new Point(middle, boxTop) });
-                figure.Segments.Add(new LineSegment { Point = new Point(leaderEnd, boxBottom) });
+                figure.Segments.Add(new LineSegment { Point = new Point(leaderStart, boxTop) });
+                figure.Segments.Add(new LineSegment { Point = new Point(middle, boxLeft) });
+                figure.Segments.Add(new LineSegment { Point = new Point(leaderEnd, boxTop) });
             }
 
             // Top Right Corner (user shape is adjusted up to pointer height when leader position is up) 
             var endRadius = leaderUp ? Math.Max(0, Math.Min(2, boxRight - leaderEnd)) : (leaderRight ? Math.Max(0, Math.Min(2, leaderStart - minBound)) : 2);
-            figure.Segments.Add(new LineSegment { Point = new Point(boxRight - endRadius, boxBottom) });
+            figure.Segments.Add(new LineSegment { Point = new Point(boxRight - endRadius, boxTop) });
             figure.Segments.Add(new ArcSegment
             {
-                Point = new Point(boxRight, boxBottom + endRadius),
+                Point = new Point(boxRight, boxTop + endRadius),
                 Size = new Size(endRadius, endRadius),
                 RotationAngle = 90.0,
                 SweepDirection = SweepDirection.Clockwise,
@@ -181,11 +181,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
 
             // Bottom Right Corner
-            var bottomRightRadius = (leaderRight || leaderDown) ? Math.Max(0, Math.Min(2, boxLeft - leaderEnd)) : 2;
-            figure.Segments.Add(new LineSegment { Point = new Point(boxRight, boxLeft - bottomRightRadius) });
+            var bottomRightRadius = (leaderRight || leaderDown) ? Math.Max(0, Math.Min(2, boxBottom - leaderEnd)) : 2;
+            figure.Segments.Add(new LineSegment { Point = new Point(boxRight, boxBottom - bottomRightRadius) });
             figure.Segments.Add(new ArcSegment
             {
-                Point = new Point(boxRight - bottomRightRadius, boxLeft),
+                Point = new Point(boxRight - bottomRightRadius, boxBottom),
                 Size = new Size(bottomRightRadius, bottomRightRadius),
                 RotationAngle = 90.0,
                 SweepDirection = SweepDirection.Clockwise,
@@ -194,18 +194,18 @@ namespace Esri.ArcGISRuntime.UI.Controls
             // Bottom Leader
             if (leaderDown)
             {
-                figure.Segments.Add(new LineSegment { Point = new Point(leaderEnd, boxLeft) });
-                figure.Segments.Add(new LineSegment { Point = new Point(middle, boxLeft + _leaderHeight) });
-                figure.Segments.Add(new LineSegment { Point = new Point(leaderStart, boxLeft) });
+                figure.Segments.Add(new LineSegment { Point = new Point(leaderEnd, boxBottom) });
+                figure.Segments.Add(new LineSegment { Point = new Point(middle, boxBottom + _leaderHeight) });
+                figure.Segments.Add(new LineSegment { Point = new Point(leaderStart, boxBottom) });
             }
 
             // Bottom Left Corner
             var bottomLeftRadius = leaderDown ? Math.Max(0, Math.Min(2, leaderStart - minBound)) :
-                                                leaderLeft ? Math.Max(0, Math.Min(2, boxLeft - leaderEnd)) : 2;
-            figure.Segments.Add(new LineSegment { Point = new Point(boxTop + bottomLeftRadius, boxLeft) });
+                                                leaderLeft ? Math.Max(0, Math.Min(2, boxBottom - leaderEnd)) : 2;
+            figure.Segments.Add(new LineSegment { Point = new Point(boxLeft + bottomLeftRadius, boxBottom) });
             figure.Segments.Add(new ArcSegment
             {
-                Point = new Point(boxTop, boxLeft - bottomLeftRadius),
+                Point = new Point(boxLeft, boxBottom - bottomLeftRadius),
                 Size = new Size(bottomLeftRadius, bottomLeftRadius),
                 RotationAngle = 90.0,
                 SweepDirection = SweepDirection.Clockwise,
@@ -214,17 +214,17 @@ namespace Esri.ArcGISRuntime.UI.Controls
             // Left Leader
             if (leaderLeft)
             {
-                figure.Segments.Add(new LineSegment { Point = new Point(boxTop, leaderEnd) });
-                figure.Segments.Add(new LineSegment { Point = new Point(boxTop - _leaderHeight, middle) });
-                figure.Segments.Add(new LineSegment { Point = new Point(boxTop, leaderStart) });
+                figure.Segments.Add(new LineSegment { Point = new Point(boxLeft, leaderEnd) });
+                figure.Segments.Add(new LineSegment { Point = new Point(boxLeft - _leaderHeight, middle) });
+                figure.Segments.Add(new LineSegment { Point = new Point(boxLeft, leaderStart) });
             }
 
             figure.IsClosed = true;
             PathGeometry path = new PathGeometry();
             path.Figures.Add(figure);
-            szr.Data = path;
+            border.Data = path;
 
-            szr.Margin = new Thickness(leaderLeft ? -_leaderHeight : 0, leaderUp ? -_leaderHeight : 0, leaderRight ? -_leaderHeight : 0, leaderDown ? -_leaderHeight : 0);
+            border.Margin = new Thickness(leaderLeft ? -_leaderHeight : 0, leaderUp ? -_leaderHeight : 0, leaderRight ? -_leaderHeight : 0, leaderDown ? -_leaderHeight : 0);
 
             // If a leader position is specified, shift the full content area to point at the right part of the control
             var margin = new Thickness(0);
