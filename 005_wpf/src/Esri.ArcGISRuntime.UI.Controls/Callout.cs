@@ -144,7 +144,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             var figure = new PathFigure();
 
             // Top Left Corner (user shape is adjusted up to pointer height when leader position is up)
-            var startRadius = (leaderUp || leaderLeft) ? Math.Max(0, Math.Min(2, leaderStart - minBound)) : 2;
+            var startRadius = (leaderUp || leaderLeft) ? Math.Max(0, Math.Min(_radius, leaderStart - minBound)) : _radius;
             figure.StartPoint = new Point(boxLeft, boxTop + startRadius);
             figure.Segments.Add(new ArcSegment
             {
@@ -162,7 +162,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
 
             // Top Right Corner (user shape is adjusted up to pointer height when leader position is up) 
-            var endRadius = leaderUp ? Math.Max(0, Math.Min(2, boxRight - leaderEnd)) : (leaderRight ? Math.Max(0, Math.Min(2, leaderStart - minBound)) : 2);
+            var endRadius = leaderUp ? Math.Max(0, Math.Min(_radius, boxRight - leaderEnd)) : (leaderRight ? Math.Max(0, Math.Min(_radius, leaderStart - minBound)) : _radius);
             figure.Segments.Add(new LineSegment { Point = new Point(boxRight - endRadius, boxTop) });
             figure.Segments.Add(new ArcSegment
             {
@@ -181,7 +181,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
 
             // Bottom Right Corner
-            var bottomRightRadius = (leaderRight || leaderDown) ? Math.Max(0, Math.Min(2, boxBottom - leaderEnd)) : 2;
+            var bottomRightRadius = (leaderRight || leaderDown) ? Math.Max(0, Math.Min(_radius, boxBottom - leaderEnd)) : _radius;
             figure.Segments.Add(new LineSegment { Point = new Point(boxRight, boxBottom - bottomRightRadius) });
             figure.Segments.Add(new ArcSegment
             {
@@ -200,8 +200,8 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
 
             // Bottom Left Corner
-            var bottomLeftRadius = leaderDown ? Math.Max(0, Math.Min(2, leaderStart - minBound)) :
-                                                leaderLeft ? Math.Max(0, Math.Min(2, boxBottom - leaderEnd)) : 2;
+            var bottomLeftRadius = leaderDown ? Math.Max(0, Math.Min(_radius, leaderStart - minBound)) :
+                                                leaderLeft ? Math.Max(0, Math.Min(_radius, boxBottom - leaderEnd)) : _radius;
             figure.Segments.Add(new LineSegment { Point = new Point(boxLeft + bottomLeftRadius, boxBottom) });
             figure.Segments.Add(new ArcSegment
             {
