@@ -631,7 +631,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
             if (style.ButtonImage != null)
             {
-                void addImage(ImageSource src)
+                void addButton(ImageSource src)
                 {
                     if (src != null)
                     {
@@ -676,7 +676,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
                 {
                     _ = buttonImage.ToImageSourceAsync()
                                    .ContinueWith(
-                                       (t) => addImage(t.Result),
+                                       (t) => addButton(t.Result),
                                        CancellationToken.None,
                                        TaskContinuationOptions.OnlyOnRanToCompletion,
                                        TaskScheduler.FromCurrentSynchronizationContext());

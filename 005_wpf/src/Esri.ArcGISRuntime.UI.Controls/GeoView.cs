@@ -740,18 +740,18 @@ namespace Esri.ArcGISRuntime.UI.Controls
             Action action = async () =>
             {
                 await Task.Delay(50);
-                bool _navigating = _coreReference.IsNavigating || _coreReference.IsInteracting;
+                bool navigating = _coreReference.IsNavigating || _coreReference.IsInteracting;
 
                 // If we've stopped navigating and we're not interacting then we're done with our navigation action.
-                if (!isNavigating && !_navigating)
+                if (!isNavigating && !navigating)
                 {
                     NavigationCompleted?.Invoke(this, EventArgs.Empty);
                 }
 
-                if (_lastIsNavigatingState != _navigating)
+                if (_lastIsNavigatingState != navigating)
                 {
                     OnPropertyChanged(nameof(GeoView.IsNavigating));
-                    _lastIsNavigatingState = _navigating;
+                    _lastIsNavigatingState = navigating;
                 }
 
                 if (_coreReference.IsInteracting)

@@ -779,11 +779,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
             }
             else if (_zoomBoxPart != null)
             {
-              Point _zoomBoxMapPoint = _zoomBoxPart.TransformToVisual(this).Transform(
+              Point zoomBoxCenter = _zoomBoxPart.TransformToVisual(this).Transform(
                 new Point(_zoomBoxPart.ActualWidth * .5, _zoomBoxPart.ActualHeight * .5));
-              MapPoint _zoomBoxMapLocation = ScreenToLocation(_zoomBoxMapPoint);
-              if (_zoomBoxMapLocation != null)
-                SetViewpointCenterAsync(_zoomBoxMapLocation, CoreReference.Scale / scaleFactor);
+              MapPoint zoomBoxCenterLocation = ScreenToLocation(zoomBoxCenter);
+              if (zoomBoxCenterLocation != null)
+                SetViewpointCenterAsync(zoomBoxCenterLocation, CoreReference.Scale / scaleFactor);
             }
           }
         }
