@@ -314,7 +314,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
 
         internal static float GetInitialDpi()
         {
-            return 96 * (float)1.0;
+            return 96 * 1.0f;
         }
 
         internal float GetDpi()
