@@ -338,7 +338,7 @@ namespace Esri.ArcGISRuntime.UI
 
                 Point currentPointOnScreen = e.GetPosition(Element);
 
-                if (IsWithinFuzzyTapThreshold(_originPosition.X - currentPointOnScreen.X, _originPosition.Y - currentPointOnScreen.Y, DateTime.Now - _leftMouseButtonDownTime))
+                if (IsBeyondFuzzyTapThreshold(_originPosition.X - currentPointOnScreen.X, _originPosition.Y - currentPointOnScreen.Y, DateTime.Now - _leftMouseButtonDownTime))
                 {
                     _isTapInProgress = false;
                 }
@@ -377,7 +377,7 @@ namespace Esri.ArcGISRuntime.UI
             OnMouseLeave(e.GetPosition(Element), new DeviceIndependentPointingDevice(e.Device, e.StylusDevice));
         }
 
-        private bool IsWithinFuzzyTapThreshold(double dx, double dy, TimeSpan time)
+        private bool IsBeyondFuzzyTapThreshold(double dx, double dy, TimeSpan time)
         {
             // Determine if this pointer move goes beyond the fuzzy tap threshold.
             double squaredDistanceMoved = Math.Pow(dx, 2) + Math.Pow(dy, 2);
