@@ -140,7 +140,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 					_basemapManager.AddOfflineMap(exportedLabelsPath);
 				}
 
-				DownloadProgressPercentage = (double)100;
+				DownloadProgressPercentage = 100;
 				DownloadProgressInfo = "";
 				downloaded = true;
 			}
@@ -203,7 +203,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 
 			if (job.Status == Esri.ArcGISRuntime.Tasks.JobStatus.Started)
 			{
-				DownloadProgressPercentage = (double)job.Progress;
+				DownloadProgressPercentage = job.Progress;
 				DownloadProgressInfo = string.Format(job.Progress + "%");
 			}
 		}

@@ -53,14 +53,14 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
         {
             if (isMap)
             {
-                var e = ((GeoView)_views.SceneView).GetCurrentViewpoint(ViewpointType.CenterAndScale);
+                var e = _views.SceneView.GetCurrentViewpoint(ViewpointType.CenterAndScale);
                 var center = e?.TargetGeometry?.Extent?.GetCenter();
                 CurrentGeoView = _views.MapView;
                 await _views.MapView.SetViewpointCenterAsync(center, e.TargetScale);
             }
             else
             {
-                Viewpoint viewpoint = ((MapView)_views.MapView).GetCurrentViewpoint(ViewpointType.CenterAndScale);
+                Viewpoint viewpoint = _views.MapView.GetCurrentViewpoint(ViewpointType.CenterAndScale);
                 CurrentGeoView = _views.SceneView;
                 await CurrentGeoView.SetViewpointAsync(viewpoint, TimeSpan.FromSeconds(0));
             }

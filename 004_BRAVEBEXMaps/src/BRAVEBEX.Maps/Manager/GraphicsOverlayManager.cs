@@ -369,7 +369,7 @@ namespace BRAVEBEX.Maps.Manager
                 HorizontalAlignment = ConvertHorizontalAlignment(model.HorizontalAligment),
                 Text = model.Text,
                 Color = Color.FromArgb(model.Color.Alpha, model.Color.Red, model.Color.Green, model.Color.Blue),
-                Size = (double)model.FontSize,
+                Size = model.FontSize,
                 OutlineColor = Color.FromArgb(model.OutlineColor.Alpha, model.OutlineColor.Red, model.OutlineColor.Green, model.OutlineColor.Blue),
                 OutlineWidth = model.OutlineWidth,
                 FontWeight = model.FontWeight switch

@@ -37,7 +37,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS.Definitions
                         new Uri(@"http://maps.google.com/mapfiles/kml/pushpin/ylw-pushpin.png")
 
                    ),
-                    Scale = (double?)1
+                    Scale = 1
                 }
 
             };
@@ -62,7 +62,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS.Definitions
                 {
 
                     Color = new Color32(120, 255, 255, 255),
-                    Outline = (bool?)true
+                    Outline = true
 
                 }
 
@@ -81,7 +81,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS.Definitions
                 {
 
                     Color = new Color32(0, 0, 0, 0),
-                    Outline = (bool?)true
+                    Outline = true
 
                 }
 
@@ -99,7 +99,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS.Definitions
                 Polygon = new PolygonStyle
                 {
                     Color = new Color32(100, 0, 0, 255),
-                    Outline = (bool?)true
+                    Outline = true
                 }
             };
 

@@ -25,8 +25,8 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
         {
             try
             {
-                double delta_lat = lat - (double)Latitude; // since the SRTM file is sw corner of the file.
-                double delta_lon = lon - (double)Longitude; // since the SRTM file is sw corner of the file.
+                double delta_lat = lat - Latitude; // since the SRTM file is sw corner of the file.
+                double delta_lon = lon - Longitude; // since the SRTM file is sw corner of the file.
                 double arc_s_lat = (delta_lat) * 60.0 * 60.0;
                 double arc_s_lon = (delta_lon) * 60.0 * 60.0;
                 int int_arc_s_lat = (int)arc_s_lat; // ROUND_DOWN in .NET is default.
@@ -49,7 +49,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 
                 double delta_lat_mod = arc_s_lat % 1; // 6.5 -> 0.5 // If == 0 then on sw boudary
                 double delta_lon_mod = arc_s_lon % 1; // 6.5 -> 0.5
-                return ((double)Height2 * delta_lat_mod * (1.0 - delta_lon_mod)) + (Height4 * delta_lat_mod * (delta_lon_mod)) + (Height1 * (1.0 - delta_lat_mod) * (1.0 - delta_lon_mod)) + (Height3 * (1.0 - delta_lat_mod) * (delta_lon_mod));
+                return (Height2 * delta_lat_mod * (1.0 - delta_lon_mod)) + (Height4 * delta_lat_mod * (delta_lon_mod)) + (Height1 * (1.0 - delta_lat_mod) * (1.0 - delta_lon_mod)) + (Height3 * (1.0 - delta_lat_mod) * (delta_lon_mod));
             }
             catch
             {
@@ -101,8 +101,8 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 
         public bool ModifyElevationAtGivenCoord(GeoPosition coord, int ElevationNew)
         {
-            int lat_mod = (int)((coord.Latitude - Latitude) * (double)PointsPerCell);
-            int lon_mod = (int)((coord.Longitude - Longitude) * (double)PointsPerCell);
+            int lat_mod = (int)((coord.Latitude - Latitude) * PointsPerCell);
+            int lon_mod = (int)((coord.Longitude - Longitude) * PointsPerCell);
             int SRTMPos = (((PointsPerCell - lat_mod - 1) * PointsPerCell * 2) + (lon_mod * 2)); /// 2 bytes per value because of short.
 
             if (SRTMPos < 0 || SRTMPos > (PointsPerCell * PointsPerCell * 2)) /// 2 bytes per value because of short.
@@ -114,11 +114,11 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
                 return false;
             }
 
-            byte Lower_Byte = (byte)((int)(ElevationNew));
+            byte Lower_Byte = (byte)ElevationNew;
             byte mod_Byte = (byte)(((ElevationNew - Lower_Byte))>>8);
 
-            HgtData[SRTMPos] = (byte)mod_Byte;
-            HgtData[SRTMPos + 1] = (byte)Lower_Byte;
+            HgtData[SRTMPos] = mod_Byte;
+            HgtData[SRTMPos + 1] = Lower_Byte;
 
             return true;
         }

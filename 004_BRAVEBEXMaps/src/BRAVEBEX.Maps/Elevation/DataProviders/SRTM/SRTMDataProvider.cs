@@ -80,12 +80,12 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 
 		private string NorthSouthSRTM(int Latitude)
 		{
-			return (Latitude >= 0.0 ? (string)"N" : (string)"S") + System.Math.Abs(Latitude).ToString("D2").ToString();
+			return (Latitude >= 0.0 ? "N" : "S") + System.Math.Abs(Latitude).ToString("D2");
 		}
 
 		private string WestEastSRTM(int Longitude)
 		{
-			return (Longitude >= 0.0 ? (string)"E" : (string)"W") + System.Math.Abs(Longitude).ToString("D3").ToString();
+			return (Longitude >= 0.0 ? "E" : "W") + System.Math.Abs(Longitude).ToString("D3");
 		}
 
 		public bool IsKnownSRTM(int Latitude, int Longitude)
