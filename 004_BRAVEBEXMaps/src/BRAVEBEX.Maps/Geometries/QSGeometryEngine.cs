@@ -64,8 +64,8 @@ namespace BRAVEBEX.Maps.Geometries
                     mapPoints.Add(projectedSP);
                 }
                 var polygon = new PolygonBuilder(mapPoints).ToGeometry();
-                var simpledlygon = GeometryEngine.Simplify(polygon);
-                double value = GeometryEngine.AreaGeodetic(simpledlygon, null, GeodeticCurveType.ShapePreserving);
+                var simplifiedPolygon = GeometryEngine.Simplify(polygon);
+                double value = GeometryEngine.AreaGeodetic(simplifiedPolygon, null, GeodeticCurveType.ShapePreserving);
                 return value;
             }
             else
@@ -87,8 +87,8 @@ namespace BRAVEBEX.Maps.Geometries
                     mapPoints.Add(projectedSP);
                 }
                 var polyline = new PolylineBuilder(mapPoints).ToGeometry();
-                var simpledline = GeometryEngine.Simplify(polyline);
-                double value = GeometryEngine.LengthGeodetic(simpledline, null, GeodeticCurveType.ShapePreserving);
+                var simplifiedPolyline = GeometryEngine.Simplify(polyline);
+                double value = GeometryEngine.LengthGeodetic(simplifiedPolyline, null, GeodeticCurveType.ShapePreserving);
                 return value;
             }
             else

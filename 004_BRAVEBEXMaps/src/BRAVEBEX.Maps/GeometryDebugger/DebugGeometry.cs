@@ -7,7 +7,7 @@ using BRAVEBEX.Definitions.Maps;
 
 namespace BRAVEBEX.Maps.GeometryDebugger
 {
-    public class DebugGeomerty
+    public class DebugGeometry
     {
         public string ID => Description + RegisteredTime.TimeOfDay.ToString();
         public string Description { get; set; }
@@ -15,7 +15,7 @@ namespace BRAVEBEX.Maps.GeometryDebugger
         public DateTime RegisteredTime { get; set; }
         public List<FlightLeg> Paths { get; set; } = new List<FlightLeg>();
         public List<GeoPosition> Nodes { get; set; } = new List<GeoPosition>();
-        public DebugGeomerty(string desc, string optionalArgs = "", List<FlightLeg> paths = null, List<GeoPosition> nodes = null)
+        public DebugGeometry(string desc, string optionalArgs = "", List<FlightLeg> paths = null, List<GeoPosition> nodes = null)
         {
             RegisteredTime = DateTime.Now;
             if(paths != null) { Paths = new List<FlightLeg>(paths); }

@@ -10,12 +10,12 @@ namespace BRAVEBEX.Maps.GeometryDebugger
 {
 	public static class GeometryDebuggerManager
 	{
-		public static ObservableCollection<DebugGeomerty> DebugGeometryList { get; set; } = new ObservableCollection<DebugGeomerty>();
-		public static Action<DebugGeomerty> NewLegCollection = (a) => { };
+		public static ObservableCollection<DebugGeometry> DebugGeometryList { get; set; } = new ObservableCollection<DebugGeometry>();
+		public static Action<DebugGeometry> NewLegCollection = (a) => { };
 
 		public static void AddLegDebugGeometry(List<FlightLeg> legs, string description, string optionalArgs = "") 
 		{
-			var collection = new DebugGeomerty(description, optionalArgs, legs, null);
+			var collection = new DebugGeometry(description, optionalArgs, legs, null);
 
             QSDispatcher.MainDispatcher.Invoke(() =>
             {
@@ -26,7 +26,7 @@ namespace BRAVEBEX.Maps.GeometryDebugger
 
 		public static void AddNodesDebugGeometry(List<GeoPosition> nodes, string description, string optionalArgs = "") 
 		{
-			var collection = new DebugGeomerty(description, optionalArgs, null, nodes);
+			var collection = new DebugGeometry(description, optionalArgs, null, nodes);
 
 			QSDispatcher.MainDispatcher.Invoke(() =>
 			{

@@ -139,7 +139,7 @@ namespace BRAVEBEX.Maps.GeometryDebugger
             MapPanel.Map.Basemap.BaseLayers.Add(basemapLayer);
         }
 
-        private void GenerateGeometryGraphics(DebugGeomerty collection)
+        private void GenerateGeometryGraphics(DebugGeometry collection)
 		{
 			Graphic graphic = null;
 
