@@ -219,10 +219,10 @@ namespace BRAVEBEX.Maps.Manager
 			string matchingTfwFile = Path.Combine(directory, baseFileName + ".tfw");
 			string matchingTifAuxFile = Path.Combine(directory, baseFileName + ".tif.aux.xml");
 
-			var jgw = File.Exists(matchingTfwFile);
-			var jpgaux = File.Exists(matchingTifAuxFile);
+			var tfw = File.Exists(matchingTfwFile);
+			var tifAux = File.Exists(matchingTifAuxFile);
 			
-			return (jgw, jpgaux);
+			return (tfw, tifAux);
 		}
 
 		// Remove a file from the user file list
