@@ -240,11 +240,9 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
 
             (double altiInInMeter, BRAVEBEX.Maps.Elevation.Definitions.ElevationSourceType sourceType) = await elevationManager.QueryElevation(geoPos);
 
-            var elevationSource = sourceType;
-            
             string elevationString = "N/A";
 
-            if (elevationSource != BRAVEBEX.Maps.Elevation.Definitions.ElevationSourceType.Invalid)
+            if (sourceType != BRAVEBEX.Maps.Elevation.Definitions.ElevationSourceType.Invalid)
             {
                 elevationString = GenericViews.Converter.LengthInMeterOrFeetIntToStringConverter.Convert((int)altiInInMeter);
             }

@@ -60,7 +60,7 @@ namespace BRAVEBEX.Maps.KML
             }
             else
             {
-                var (cancelled, filePathToLoadMssurn) = _dialogService.GetFilePathFromUser(
+                var (cancelled, kmlFilePath) = _dialogService.GetFilePathFromUser(
                     "Open KML file:",
                     "KML File|*.kml",
                     string.Empty,
@@ -68,9 +68,8 @@ namespace BRAVEBEX.Maps.KML
 
                 if (cancelled) return;
 
-                var KMLFilePath = filePathToLoadMssurn;
                 KmlFileHandler kmlFileHandler = new KmlFileHandler();
-                var geometries = kmlFileHandler.GetGeometriesFromKmlFile(KMLFilePath);
+                var geometries = kmlFileHandler.GetGeometriesFromKmlFile(kmlFilePath);
 
                 if (geometries.Any())
                 {
