@@ -69,7 +69,7 @@ namespace MivoNix.Api.Client
                 this.GetHttpClient(), username, password, clientId, clientSecret, scope, tokenEndpoint);
             if (result.Status != ApiResultStatus.Ok)
             {
-                return new ApiResult<string>(result.Status);
+                return result;
             }
 
             this.SetToken(result.Value);
