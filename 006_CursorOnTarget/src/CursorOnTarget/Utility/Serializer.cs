@@ -66,7 +66,7 @@ namespace CursorOnTarget.Utility
                         XmlWriterSettings settings = new()
                         {
                             OmitXmlDeclaration = true,
-                            Encoding = Encoding.UTF8,
+                            Encoding = new UTF8Encoding(false),
                             NewLineChars = ""
                         };
                         using (MemoryStream memoryStream = new())
@@ -76,8 +76,6 @@ namespace CursorOnTarget.Utility
                                 cotEvent.Detail.Contact = null;
                                 cotEvent.Detail.Track = null;
                                 serializer.Serialize(xmlWriter, cotEvent.Detail, namespaces);
-                                cotEvent.Detail.Contact = detailContact;
-                                cotEvent.Detail.Track = detailTrack;
                                 memoryStream.Position = 0;
                                 string? xmlDetail = Encoding.UTF8.GetString(memoryStream.ToArray()).Replace("<detail>", "").Replace("</detail>", "").Replace("<detail />", "").Trim();
                                 if (xmlDetail != null && xmlDetail.Length > 1)
@@ -88,7 +86,14 @@ namespace CursorOnTarget.Utility
                         }
                     }
                     catch
-                    { }
+                    {
+                        return null;
+                    }
+                    finally
+                    {
+                        cotEvent.Detail.Contact = detailContact;
+                        cotEvent.Detail.Track = detailTrack;
+                    }
 
                     if (detailContact != null && detailContact.Callsign != null)
                     {

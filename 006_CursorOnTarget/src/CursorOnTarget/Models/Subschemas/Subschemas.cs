@@ -917,7 +917,7 @@ public class Dxf
 /// <summary>
 ///     A Detailed projection of a the sensor footprint based on Roll Pitch and Yaw.
 /// </summary>
-[XmlRoot("shape")]
+[XmlRoot("spatial")]
 public class Spatial
 {
     /// <summary>
