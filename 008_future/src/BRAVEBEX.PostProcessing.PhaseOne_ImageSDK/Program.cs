@@ -28,7 +28,9 @@ namespace BRAVEBEX.PostProcessing.PhaseOne_ImageSDK {
                     break;
                 }
 
-                string[] argv = line.Split(' ');
+                // The source path ends at its .iiq extension, so either path may hold spaces.
+                int srcEnd = line.LastIndexOf(".iiq ", StringComparison.InvariantCultureIgnoreCase) + 4;
+                string[] argv = srcEnd > 3 ? [line[..srcEnd], line[(srcEnd + 1)..]] : line.Split(' ');
                 if (argv.Length < 2) {
                     Console.Error.WriteLine("Expected: <src-path> <dest-path>");
                     break;
