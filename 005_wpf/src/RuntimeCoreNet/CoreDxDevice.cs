@@ -69,7 +69,7 @@ internal class CoreDxDevice : RuntimeCoreNet.GeneratedWrappers.CoreDevice
         var info = RuntimeCoreNet.GeneratedWrappers.Interop.ConvertString(pInternalInfo);
 
         var handlerToCall = _dxErrorHandler;
-        if (handlerToCall != null)
+        if (handlerToCall != null && throwOnFailure)
         {
             handlerToCall(info ?? "Unknown DirectX Error");
         }
