@@ -50,7 +50,7 @@ namespace Esri.ArcGISRuntime.UI
         /// <returns>An <see cref="Object"/> that represents the converted value.</returns>
         public override Object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, Object value)
         {
-            return ConvertFromStringInternal(value as String);
+            return ConvertFromStringInternal(value is ObservableCollection<string> strings ? String.Join(",", strings) : value as String);
         }
 
         /// <summary>
