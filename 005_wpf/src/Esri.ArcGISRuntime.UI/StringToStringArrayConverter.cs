@@ -79,7 +79,7 @@ namespace Esri.ArcGISRuntime.UI
                         result.Append(',');
                     }
 
-                    result.Append(str);
+                    result.Append(str?.Replace(",", "&#44;"));
                 }
 
                 return result.ToString();
