@@ -1005,7 +1005,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
                     UpdateCalloutTextAndDetailsText(tokenSource.Token);
                 }
                 de.DynamicEntityChanged += ChangedHandler;
-                _calloutOnCloseAction = () => de.DynamicEntityChanged -= ChangedHandler;
+                _calloutOnCloseAction = () =>
+                {
+                    tokenSource.Cancel();
+                    de.DynamicEntityChanged -= ChangedHandler;
+                };
             }
             else if (element is INotifyPropertyChanged inpc)
             {
