@@ -385,11 +385,11 @@ namespace Esri.ArcGISRuntime.UI
             int maxFingerShiftForGesture = 30 * 30;
             int thresholdSquared = minFingerShiftForGesture;  // Start by assuming a minimum
 
-            if (time.Milliseconds != 0
+            if ((int)time.TotalMilliseconds != 0
                 && squaredDistanceMoved > minFingerShiftForGesture)
             {
                 int timeToGoFarFar = 500;
-                thresholdSquared = timeToGoFarFar / time.Milliseconds * minFingerShiftForGesture;
+                thresholdSquared = timeToGoFarFar / (int)time.TotalMilliseconds * minFingerShiftForGesture;
                 thresholdSquared = Math.Min(Math.Max(thresholdSquared, minFingerShiftForGesture), maxFingerShiftForGesture);
             }
 
