@@ -454,7 +454,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
             else
             {
                 // Calculate how much the content overflows the viewport for each leader direction. Will use the smallest overflow
-                var overflowLeaderLeft = ((Math.Max(0, contentSize.Height - _lastViewHeight) * contentSize.Width)) + (Math.Max(0, contentSize.Width - (_lastViewWidth - _lastAnchor.X)) * Math.Min(contentSize.Height, _lastViewHeight));
+                var overflowLeaderLeft = ((Math.Max(0, contentSize.Height - _lastViewHeight) * contentSize.Width)) + (Math.Max(0, contentSize.Width + _leaderHeight - (_lastViewWidth - _lastAnchor.X)) * Math.Min(contentSize.Height, _lastViewHeight));
                 var overflowLeaderRight = (Math.Max(0, contentSize.Height - _lastViewHeight) * contentSize.Width) + (Math.Max(0, contentSize.Width + _leaderHeight - _lastAnchor.X) * Math.Min(contentSize.Height, _lastViewHeight));
                 var overflowLeaderLower = (Math.Max(0, contentSize.Width - _lastViewWidth) * contentSize.Height) + (Math.Max(0, contentSize.Height + _leaderHeight - _lastAnchor.Y) * Math.Min(contentSize.Width, _lastViewWidth));
                 var overflowLeaderUpper = (Math.Max(0, contentSize.Width - _lastViewWidth) * contentSize.Height) + (Math.Max(0, contentSize.Height + _leaderHeight - (_lastViewHeight - _lastAnchor.Y)) * Math.Min(contentSize.Width, _lastViewWidth));
