@@ -11,11 +11,14 @@ using SkiaSharp;
 using Esri.ArcGISRuntime;
 using Esri.ArcGISRuntime.UI;
 using BRAVEBEX.Maps.Abstractions.Viewing;
+using log4net;
 
 namespace BRAVEBEX.Maps.MapManagement.Services
 {
     class MapModeSelector : BindableBase, IMapModeSelector
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(MapModeSelector));
+
         public event Action<bool> MapModeChanged;
         public bool Is2DMode
         {
@@ -49,6 +52,9 @@ namespace BRAVEBEX.Maps.MapManagement.Services
 
         public async void ToggleMapMode()
         {
+            if (Is2DMode && !Is3DAllowed)
+                return;
+
             Is2DMode = !Is2DMode;
 
             try
@@ -62,9 +68,10 @@ namespace BRAVEBEX.Maps.MapManagement.Services
                     await _mapSceneVM.Show(false);
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                log.Error("Error switching map mode: " + e.Message);
+                Is2DMode = _mapSceneVM.IsMapShown;
             }
         }
 

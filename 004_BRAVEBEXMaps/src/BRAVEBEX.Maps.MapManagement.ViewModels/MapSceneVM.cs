@@ -27,6 +27,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
             get => _currentGeoView;
 	        private set => SetProperty(ref _currentGeoView, value);
         }
+        public bool IsMapShown => CurrentGeoView == _views.MapView;
         public GeoView ScreenshotGeoView 
         { 
             get => _screenshotGeoView; 
@@ -56,13 +57,15 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
                 var e = _views.SceneView.GetCurrentViewpoint(ViewpointType.CenterAndScale);
                 var center = e?.TargetGeometry?.Extent?.GetCenter();
                 CurrentGeoView = _views.MapView;
-                await _views.MapView.SetViewpointCenterAsync(center, e.TargetScale);
+                if (e != null)
+                    await _views.MapView.SetViewpointCenterAsync(center, e.TargetScale);
             }
             else
             {
                 Viewpoint viewpoint = _views.MapView.GetCurrentViewpoint(ViewpointType.CenterAndScale);
                 CurrentGeoView = _views.SceneView;
-                await CurrentGeoView.SetViewpointAsync(viewpoint, TimeSpan.FromSeconds(0));
+                if (viewpoint != null)
+                    await CurrentGeoView.SetViewpointAsync(viewpoint, TimeSpan.FromSeconds(0));
             }
 
             _eventAggregator.GetEvent<MapReRenderedByEsriEvent>().Publish();
