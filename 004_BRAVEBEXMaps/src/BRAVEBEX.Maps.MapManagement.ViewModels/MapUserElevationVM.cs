@@ -27,7 +27,7 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
 
         #region Statics
 
-        private static readonly ILog log = LogManager.GetLogger(typeof(MapUserOverlayVM));
+        private static readonly ILog log = LogManager.GetLogger(typeof(MapUserElevationVM));
 
         #endregion Statics
 
@@ -119,12 +119,14 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
 						if (result == GenericViews.GenericMessageBox.QSMessageBoxResult.Yes)
 						{
 							(success, status) = _elevationManager.ImportElevationFile(filePath, true);
+							if (!string.IsNullOrEmpty(status))
+								_messageBoxService.Notify(GenericViews.GenericMessageBox.QSMessageBoxType.Important, status);
 						}
 					});
 			}
 			
 			// if not added because error show alert
-			if (!string.IsNullOrEmpty(status))
+			else if (!string.IsNullOrEmpty(status))
             {
 				_messageBoxService.Notify(GenericViews.GenericMessageBox.QSMessageBoxType.Important, status);
             }
