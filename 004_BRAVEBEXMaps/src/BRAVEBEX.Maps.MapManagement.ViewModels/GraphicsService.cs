@@ -366,7 +366,10 @@ internal class GraphicsService : IGraphicsService
                     var arr = _graphicsCollection.Keys.ToArray();
                     _graphicsRotationManager.UpdateRotation(arr, mapView.MapRotation);
                 }
-                catch{ }
+                catch (Exception ex)
+                {
+                    log.Error("Error updating graphics rotation: " + ex.Message);
+                }
             }));
         }
     }
@@ -399,14 +402,14 @@ internal class GraphicsService : IGraphicsService
         return true;
     }
 
-    private void OnUIElementGraphicsChanged(UserControlGraphicModel model)
+    private async void OnUIElementGraphicsChanged(UserControlGraphicModel model)
     {
         if (model == null || !_graphicsCollection.TryGetValue(model, out var graphic))
         {
             return;
         }
 
-        var symbol = PictureMarkerSymbol.CreateAsync(model.FS).Result;
+        var symbol = await PictureMarkerSymbol.CreateAsync(model.FS);
         symbol.OffsetX = model.OffsetX;
         symbol.OffsetY = model.OffsetY;
         symbol.Width = model.Width;
@@ -487,6 +490,7 @@ internal class GraphicsService : IGraphicsService
             graphicModel.PitchChanged -= OnImageGraphicsPitchChanged;
             graphicModel.RollChanged -= OnImageGraphicsRollChanged;
             graphicModel.NameChanged -= OnImageGraphicsNameChanged; 
+            graphicModel.OpacityChanged -= OnImageGraphicsOpacityChanged;
             CommonDeleteGraphic(graphicModel, graphic);
         }
 
