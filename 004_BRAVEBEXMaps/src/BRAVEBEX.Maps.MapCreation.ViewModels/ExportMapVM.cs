@@ -24,7 +24,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 {
 	internal class ExportMapVM : ValidatableBindableBase<ExportMapVM>
 	{
-		public int EstimatedBytes
+		public long EstimatedBytes
 		{
 			get { return _estimatedBytes; }
 			set { if (_estimatedBytes != value) { _estimatedBytes = value; OnPropertyChanged("EstimatedBytes"); } }
@@ -86,7 +86,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 
 		private static readonly ILog logger = LogManager.GetLogger(typeof(ExportMapVM));
 
-		private int _estimatedBytes;
+		private long _estimatedBytes;
 		private double _downloadProgressPercentage;
 		private string _downloadProgressInfo = "";
 		private bool _isRunning;
@@ -229,9 +229,10 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 						_basemapManager.AddOfflineMap(ExportedMapPath);
 						CancelExportMap();
 					}
-					catch
+					catch (Exception e)
 					{
-						
+						logger.Error("Error adding offline map: " + e.Message);
+						_messageBoxService.Notify(QSMessageBoxType.Error, string.Format(Language.ExportMapVM_CreationOfflineMapError, e.Message), ParentWindow, false);
 					}
 					
 					break;
@@ -254,7 +255,7 @@ namespace BRAVEBEX.Maps.MapCreation.ViewModels
 
                 if (estimate != null)
                 {
-                    EstimatedBytes = (int)estimate.FileSize;
+                    EstimatedBytes = estimate.FileSize;
                     if (estimate.FileSize < 1024)
                         _ = estimate.FileSize;
                     else if (estimate.FileSize > 1024 && estimate.FileSize < 1048576)
