@@ -85,19 +85,19 @@ namespace BRAVEBEX.Maps.MapManagement.Services
                     {
                         var buffer = ms.ReadBytes((int)stream.Length);
 
-                        var image = ImageUtils.ImageFromPixelDataBGRA(buffer, esriRuntimeImage.Width, esriRuntimeImage.Height);
+                        using var image = ImageUtils.ImageFromPixelDataBGRA(buffer, esriRuntimeImage.Width, esriRuntimeImage.Height);
 
                         if (image != null)
                         {
-                            var bitmap = SKBitmap.FromImage(image);
+                            using var bitmap = SKBitmap.FromImage(image);
 
                             int screenShotHeight = 200;
                             int screenShotWidth = (int)(screenShotHeight * aspectRatio);
 
-                            var resizedBitmapImage = bitmap.Resize(new SKImageInfo(screenShotWidth, screenShotHeight), new SKSamplingOptions(SKCubicResampler.Mitchell));
+                            using var resizedBitmapImage = bitmap.Resize(new SKImageInfo(screenShotWidth, screenShotHeight), new SKSamplingOptions(SKCubicResampler.Mitchell));
                             resizedBitmapImage.SetImmutable();
 
-                            var resizedImage = SKImage.FromBitmap(resizedBitmapImage);
+                            using var resizedImage = SKImage.FromBitmap(resizedBitmapImage);
 
 
                             TempMissionImage = ImageUtils.ImageToBase64(resizedImage);
