@@ -2,6 +2,7 @@ using Esri.ArcGISRuntime.Geometry;
 using Esri.ArcGISRuntime.Mapping;
 using Esri.ArcGISRuntime.UI;
 using Esri.ArcGISRuntime.UI.Controls;
+using log4net;
 using Prism.Commands;
 using Prism.Mvvm;
 using BRAVEBEX.Definitions.Dialog;
@@ -16,6 +17,8 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
 {
     class MapSelectionVM : BindableBase
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(MapSelectionVM));
+
         private readonly IDialogService _dialogService;
         private readonly BasemapManager _basemapManager;
         private readonly Map _previewMap;
@@ -116,8 +119,12 @@ namespace BRAVEBEX.Maps.MapManagement.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    // Reset basemap to default.
+                    log.Error("Error loading basemap preview: " + ex.Message);
+                    bool defaultFailed = SelectedBasemapDescriptor.Name == "Default";
+                    // Reset basemap to default and show it, unless the default itself failed.
                     SelectedBasemapDescriptor = _basemapManager.BasemapDescriptors.Where(x => x.Name == "Default").First();
+                    if (!defaultFailed)
+                        await LoadSelectedBasemap();
                 }
             }
         }
