@@ -1,7 +1,6 @@
 using Esri.ArcGISRuntime.Geometry;
 using System;
 using System.Globalization;
-using System.Threading;
 
 namespace BRAVEBEX.Maps.Utils
 {
@@ -15,13 +14,11 @@ namespace BRAVEBEX.Maps.Utils
         }
         public static (double, double, double) DecodePosition(string lastPos)
         {
-            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-
             string[] parts = lastPos.Split(';');
 
-            double cenrerCoordX = double.Parse(parts[0].Replace(",", "."));
-            double cenrerCoordY = double.Parse(parts[1].Replace(",", "."));
-            double scale = double.Parse(parts[2].Replace(",", "."));
+            double cenrerCoordX = double.Parse(parts[0].Replace(",", "."), CultureInfo.InvariantCulture);
+            double cenrerCoordY = double.Parse(parts[1].Replace(",", "."), CultureInfo.InvariantCulture);
+            double scale = double.Parse(parts[2].Replace(",", "."), CultureInfo.InvariantCulture);
 
             return (cenrerCoordX, cenrerCoordY, scale);
 

@@ -234,8 +234,7 @@ namespace BRAVEBEX.Maps.KML
                 {
                     Coordinates = new SharpKml.Dom.CoordinateCollection()
                 };
-                listGeo.Add(listGeo.First());
-                foreach (GeoPosition geoPt in listGeo)
+                foreach (GeoPosition geoPt in listGeo.Append(listGeo.First()))
                 {
                     Vector vector = new Vector
                     {
