@@ -247,7 +247,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
 			TreeVM dataset = new TreeVM(_eventAggregator);
 
 			#region Load Shapefile
-			if (filePath.EndsWith(".shp"))
+			if (filePath.EndsWith(".shp", StringComparison.OrdinalIgnoreCase))
 				{
 				var featureTableMap = await ShapefileFeatureTable.OpenAsync (filePath);
 				var featureTableScene = await ShapefileFeatureTable.OpenAsync(filePath);
@@ -264,7 +264,7 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
 				}
 			#endregion Load Shapefile
 			#region Load KML
-			else if (filePath.EndsWith(".kml"))
+			else if (filePath.EndsWith(".kml", StringComparison.OrdinalIgnoreCase))
 				{
 				try
 					{
@@ -284,6 +284,8 @@ namespace BRAVEBEX.Maps.VectorFeatureNS
 				catch (Exception ex)
 					{
 					log.Error($"Exception during KML loading {ex.Message}", ex);
+					layerMap = null;
+					layerScene = null;
 					}
 				}
 			#endregion Load KML

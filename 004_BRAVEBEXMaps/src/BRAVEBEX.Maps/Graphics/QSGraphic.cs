@@ -16,7 +16,7 @@ namespace BRAVEBEX.Maps.Graphics
         {
             QSGraphic result = new QSGraphic
             {
-                _attributes = _attributes,
+                _attributes = new QSAttributes(_attributes),
                 Geometry = Geometry,
                 IsSelected = IsSelected,
                 IsVisible = IsVisible,
@@ -59,6 +59,7 @@ namespace BRAVEBEX.Maps.Graphics
     public class QSAttributes : Dictionary<string, object>
     {
         public QSAttributes(): base() { }
+        public QSAttributes(IDictionary<string, object> attributes): base(attributes) { }
 
         public new object this[string key]
         {

@@ -160,7 +160,9 @@ namespace BRAVEBEX.Maps.Manager
 
 					default:
 						{
-							break;
+							string error = "Cannot import a file of this type";
+							_log.Error(error);
+							return (false, error);
 						}
 				}
 			}
@@ -435,7 +437,7 @@ namespace BRAVEBEX.Maps.Manager
 			{
 				if (oldFile.FilePath == newFile.FilePath)
 				{
-					for (int i = 0; i < oldFile.Layers.Count; i++)
+					for (int i = 0; i < oldFile.Layers.Count && i < newFile.Layers.Count; i++)
 					{
 						newFile.Layers[i].NoDataValue = oldFile.Layers[i].NoDataValue;
 						newFile.Layers[i].IsVisible = oldFile.Layers[i].IsVisible;
@@ -452,10 +454,13 @@ namespace BRAVEBEX.Maps.Manager
 
 			var oldList = UserFiles.ToList();
 
-			// Clear current user file list
+			// Clear current user file list and the layers made for it
 			if (UserFiles != null)
 			{
 				UserFiles.Clear();
+				_toRasterLayers.Clear();
+				_toBasemapLayers.Clear();
+				_toOperationalLayers.Clear();
 			}
 
 			var directory = new DirectoryInfo(_userOverlayFolder);
