@@ -37,11 +37,11 @@ namespace BRAVEBEX.Maps.GeometryDebugger
 
 		public static void RemoveDebugGeometry(string id)
 		{
-			var geometry = DebugGeometryList.Where(x => x.ID == id).FirstOrDefault();
-
-			if (geometry == null) return;
 			QSDispatcher.MainDispatcher.Invoke(() =>
 			{
+				var geometry = DebugGeometryList.Where(x => x.ID == id).FirstOrDefault();
+
+				if (geometry == null) return;
                 DebugGeometryList.Remove(geometry);
             });
 		}

@@ -49,7 +49,7 @@ namespace BRAVEBEX.Maps.GeometryDebugger
 			};
 		}
 
-		public void OpenView()
+		public async void OpenView()
 		{
 			if (_geometryDebuggerView == null)
 			{
@@ -73,7 +73,7 @@ namespace BRAVEBEX.Maps.GeometryDebugger
 					Name = "online"
 				};
 
-				basemapLayer.LoadAsync().Wait();
+				await basemapLayer.LoadAsync();
 
 				MapPanel.Map = new Map();
 				MapPanel.Map.Basemap = new Basemap();
