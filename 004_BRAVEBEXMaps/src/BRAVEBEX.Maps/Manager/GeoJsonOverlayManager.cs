@@ -217,14 +217,11 @@ namespace BRAVEBEX.Maps.Manager
                         graphic1.Attributes.Add("Model", new ShapeGraphicModel());
                         if (properties.ContainsKey("Tracking ID"))
                             ((Graphic)graphic1).Attributes.Add("id", properties.Value<string>("Tracking ID"));
-                        if (properties.ContainsKey("type"))
+                        if (properties.ContainsKey("type") && feature.properties.type == "track")
                         {
-                            if (feature.properties.type == "track")
-                            {
-                                ((Graphic)graphic1).Attributes.Add("type", "track");
-                                graphic1.IsVisible = false;
-                                GenericSymbols.Graphics.Add(graphic1);
-                            }
+                            ((Graphic)graphic1).Attributes.Add("type", "track");
+                            graphic1.IsVisible = false;
+                            GenericSymbols.Graphics.Add(graphic1);
                         }
                         else if (properties.ContainsKey("_style"))
                         {
@@ -233,7 +230,7 @@ namespace BRAVEBEX.Maps.Manager
                             ((Graphic)graphic1).Attributes.Add("sidc", sidc);
                             MilSpecSymbols.Graphics.Add(graphic1);
                         }
-                        else if(!properties.ContainsKey("type"))
+                        else
                         {
                             GenericSymbols.Graphics.Add(graphic1);
                         }
