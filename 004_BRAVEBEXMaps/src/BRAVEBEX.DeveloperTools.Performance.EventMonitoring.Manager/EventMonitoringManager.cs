@@ -12,7 +12,8 @@ namespace BRAVEBEX.DeveloperTools.Performance.EventMonitoring.Manager
         /// <param name="isStart">Whether the event starts (true) or ends (false) the named activity.</param>
         public static void RecordEntry(EventEntry entry, string eventName, bool isStart)
         {
-            var sinceStart = entry.Time - Process.GetCurrentProcess().StartTime;
+            using var process = Process.GetCurrentProcess();
+            var sinceStart = entry.Time - process.StartTime;
             log.Info($"{entry.Category}/{entry.Source}: {eventName} {(isStart ? "started" : "done")} after {sinceStart.TotalMilliseconds:0} ms");
         }
     }

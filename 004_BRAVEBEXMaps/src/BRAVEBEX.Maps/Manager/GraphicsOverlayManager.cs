@@ -583,8 +583,9 @@ namespace BRAVEBEX.Maps.Manager
                     plb.AddParts(parts);
                     return plb.ToGeometry();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    log.Error("Error creating box - " + ex.Message);
                     return null;
                 }
             }
@@ -743,7 +744,8 @@ namespace BRAVEBEX.Maps.Manager
 
         private async Task<PictureMarkerSymbol> CreatePictureMarkerSymbol(SkiaSharp.SKImage image, double width, double height)
         {
-            var pms = await PictureMarkerSymbol.CreateAsync(image.Encode().AsStream());
+            using var stream = image.Encode().AsStream(true);
+            var pms = await PictureMarkerSymbol.CreateAsync(stream);
             pms.Width = width;
             pms.Height = height;
             return pms;
