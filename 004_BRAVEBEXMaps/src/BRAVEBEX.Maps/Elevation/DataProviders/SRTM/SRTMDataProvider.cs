@@ -64,7 +64,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 			var yCount = System.Math.Abs((int)System.Math.Ceiling(latUp) - (int)System.Math.Floor(latDown));
 			List<TileId> fileList = new List<TileId>();
 			for(int lat = 0; lat < yCount; lat++) {
-				var latCoord = (int)(System.Math.Floor(latUp) - lat);
+				var latCoord = (int)(System.Math.Ceiling(latUp) - 1 - lat);
 				for(int lon = 0; lon < xCount; lon++) {
 					var lonCoord = (int)(System.Math.Floor(lonLeft) + lon);
 					TileId tile = TileId.FromCoordinates(latCoord, lonCoord);
