@@ -83,7 +83,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 				//unzip file
 				try
 				{
-					ZipFile.ExtractToDirectory(tempFile, _localElevationFiles.ElevationFileDirectory);
+					ZipFile.ExtractToDirectory(tempFile, _localElevationFiles.ElevationFileDirectory, true);
 				}
 				catch(Exception e)
 				{
