@@ -59,7 +59,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 
         int GetElevationFromBytePos(int bytesPos)
         {
-            if (bytesPos < 0 || bytesPos > (PointsPerCell * PointsPerCell * 2)) /// 2 bytes per value because of short.
+            if (bytesPos < 0 || bytesPos >= (PointsPerCell * PointsPerCell * 2)) /// 2 bytes per value because of short.
             {
                 return -1;
             }
@@ -105,7 +105,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
             int lon_mod = (int)((coord.Longitude - Longitude) * PointsPerCell);
             int SRTMPos = (((PointsPerCell - lat_mod - 1) * PointsPerCell * 2) + (lon_mod * 2)); /// 2 bytes per value because of short.
 
-            if (SRTMPos < 0 || SRTMPos > (PointsPerCell * PointsPerCell * 2)) /// 2 bytes per value because of short.
+            if (SRTMPos < 0 || SRTMPos >= (PointsPerCell * PointsPerCell * 2)) /// 2 bytes per value because of short.
             {
                 return false;
             }
