@@ -401,39 +401,49 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
 
 				if(tasks.Any())
 				{
-					await Task.WhenAll(tasks);
 					ElevationTileFileStatus? failedStatus = null;
-					foreach (var task in tasks)
+					try
 					{
-						var (taskStatus, tileImage) = await task;
-						if (tileImage != null)
+						await Task.WhenAll(tasks);
+						foreach (var task in tasks)
 						{
-							//find the new tile and add it to the loaded list
-							for (int i = 0; i < tileIds.Length; i++)
+							var (taskStatus, tileImage) = await task;
+							if (tileImage != null)
 							{
-								if (tileImage.TileId == tileIds[i])
+								//find the new tile and add it to the loaded list
+								for (int i = 0; i < tileIds.Length; i++)
 								{
-									tileImages[i] = tileImage;
-									if(i == 0)
+									if (tileImage.TileId == tileIds[i])
 									{
-										//only for original tile set status
-										status = taskStatus;
+										tileImages[i] = tileImage;
+										if(i == 0)
+										{
+											//only for original tile set status
+											status = taskStatus;
+										}
+										break;
 									}
-									break;
 								}
 							}
-						}
-						else
-						{
-							//a required tile that gave no image (missing, corrupt or unparsable file) won't give one on a retry either
-							failedStatus ??= taskStatus;
+							else
+							{
+								//a required tile that gave no image (missing, corrupt or unparsable file) won't give one on a retry either
+								failedStatus ??= taskStatus;
+							}
 						}
 					}
-					lock (_loadedTilesLock)
+					finally
 					{
-						for (int i = 0; i < tileIds.Length; i++)
+						lock (_loadedTilesLock)
 						{
-							_loadingTileIds.Remove(tileIds[i]);
+							//only the tiles this call marked as loading; the others are loaded by another call
+							for (int i = 0; i < tileIds.Length; i++)
+							{
+								if (needsLoading[i])
+								{
+									_loadingTileIds.Remove(tileIds[i]);
+								}
+							}
 						}
 					}
 					if (failedStatus != null)
