@@ -277,7 +277,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.GDAL
 
 		public void CreateGeoTifFile(string srcFilePath1, string srcFilePath2, string dstFilePath)
 		{
-			Dataset ds1 = Gdal.Open(srcFilePath1, Access.GA_ReadOnly);
+			using Dataset ds1 = Gdal.Open(srcFilePath1, Access.GA_ReadOnly);
 
 			GDALTranslateOptions options = new GDALTranslateOptions(new string[] { "-of", "GTiff" });
 
