@@ -113,7 +113,11 @@ namespace BRAVEBEX.Maps.Elevation
             while (_userTifFiles.Any())
             {
                 _eventAggregator.GetEvent<CustomElevationFileRemoved>()?.Publish(_userTifFiles.Last().FilePath);
+                GDALFileContext removedContext = ((ElevationRasterFile)_userTifFiles.Last()).GDALContext;
                 _userTifFiles.RemoveAt(_userTifFiles.Count - 1);
+                removedContext.Dataset.Dispose();
+                removedContext.Band.Dispose();
+                removedContext.CoordinateTransformation.Dispose();
             }
             try
             {
