@@ -463,7 +463,7 @@ namespace BRAVEBEX.Maps.Elevation
                 if (tileId != TileId.Invalid)
                 {
                     //Check if tiles are already downloaded or already have pending tasks to download them.
-                    (bool areAllDownloaded, bool requiresN, bool requiresE, bool requiresNE) = await CheckForRequiredTilesAndIfFilesExistLocally(lat, lon, tileId, tileIdN, tileIdE, tileIdNE);
+                    (bool areAllDownloaded, bool requiresN, bool requiresE, bool requiresNE) = await QSDispatcher.MainDispatcher.Invoke(() => CheckForRequiredTilesAndIfFilesExistLocally(lat, lon, tileId, tileIdN, tileIdE, tileIdNE));
                     
                     //Check if its allowed to download new tiles.
                     bool isTileDownloadAllowed = !preventDownloads 
