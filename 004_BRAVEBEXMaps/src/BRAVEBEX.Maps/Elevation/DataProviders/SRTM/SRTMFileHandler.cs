@@ -25,15 +25,17 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 			return _srtmDirectory;
 		}
 
-		private ElevationTileFileStatus AddHGTFileToList(string filePath, string hgtFileName)
+		private ElevationTileFileStatus AddHGTFileToList(string filePath, string hgtFileName, out HGTFile file)
 		{
-			var result = LoadHGTFile(filePath, hgtFileName, out HGTFile file);
+			var result = LoadHGTFile(filePath, hgtFileName, out file);
 			if(file != null) {
-				_hgtFiles.Add(file);
-				log.Info("AddHGTFileToList adding " + file.FileName);
-				if(_hgtFiles.Count > MAXHGTFILESINMEMORY) {
-					log.Info("AddHGTFileToList removing " + _hgtFiles[0].FileName);
-					_hgtFiles.RemoveAt(0);
+				lock(_hgtFiles) {
+					_hgtFiles.Add(file);
+					log.Info("AddHGTFileToList adding " + file.FileName);
+					if(_hgtFiles.Count > MAXHGTFILESINMEMORY) {
+						log.Info("AddHGTFileToList removing " + _hgtFiles[0].FileName);
+						_hgtFiles.RemoveAt(0);
+					}
 				}
 			}
 			return result;
@@ -143,11 +145,15 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 			ElevationTileFileStatus hgtStatus = ElevationTileFileStatus.AVAILABLE;
 			string hgtFileName = tileName + ".hgt";
 
-			if(new List<HGTFile>(_hgtFiles).Where(x => x != null && x.FileName.Equals(hgtFileName)).FirstOrDefault() == null) {
+			HGTFile file;
+			lock(_hgtFiles) {
+				file = _hgtFiles.Where(x => x != null && x.FileName.Equals(hgtFileName)).FirstOrDefault();
+			}
+			if(file == null) {
 				string hgtFile = System.IO.Path.Combine(_srtmDirectory, hgtFileName);
 				if(QSDispatcher.MainDispatcher.Thread == Thread.CurrentThread) {
 					try {
-						hgtStatus = AddHGTFileToList(hgtFile, hgtFileName);
+						hgtStatus = AddHGTFileToList(hgtFile, hgtFileName, out file);
 					} catch(Exception e) {
 						log.Error("GetElevationFromCoord (Lat: " + lat + " Lon: " + lon + ") " + e.ToString());
 						hgtStatus = ElevationTileFileStatus.ERROR;
@@ -156,7 +162,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 					QSDispatcher.MainDispatcher.Invoke
 						(() => {
 							try {
-								hgtStatus = AddHGTFileToList(hgtFile, hgtFileName);
+								hgtStatus = AddHGTFileToList(hgtFile, hgtFileName, out file);
 							} catch(Exception e) {
 								log.Error("GetElevationFromCoord (Lat: " + lat + " Lon: " + lon + ") " + e.ToString());
 								hgtStatus = ElevationTileFileStatus.ERROR;
@@ -164,9 +170,8 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM {
 						});
 				}
 			}
-			//fetch from list
+			//fetch from the file found or loaded above (a later load may have evicted it from the list since)
 			if(hgtStatus == ElevationTileFileStatus.AVAILABLE) {
-				HGTFile file = new List<HGTFile>(_hgtFiles).Where(x => x.FileName.Equals(hgtFileName)).FirstOrDefault();
 				if(file != null) {
 					elevation = file.ReturnElevationFromCoord(lat, lon);
 				}
