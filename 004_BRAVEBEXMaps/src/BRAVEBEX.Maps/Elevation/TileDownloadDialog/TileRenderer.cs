@@ -202,7 +202,8 @@ namespace BRAVEBEX.Maps.Elevation.TileDownloadDialog
                     };
                     srtmPolyGraphic.Attributes.Add("Status", status);
                     srtmPolyGraphic.Attributes.Add("TileName", tileID.ToTileName());
-                    _srtmTileOverlay?.Graphics.Add(srtmPolyGraphic);
+                    /// Added on the UI thread, where the map view and Dispose use the overlay
+                    _mapView.Dispatcher.Invoke(() => _srtmTileOverlay?.Graphics.Add(srtmPolyGraphic));
                 }
                 return true;
             });
