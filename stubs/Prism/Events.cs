@@ -38,6 +38,12 @@ namespace Prism.Events
 			return new SubscriptionToken();
 		}
 
+		protected void InternalUnsubscribe(Delegate action)
+		{
+			lock (_subscribers)
+				_subscribers.Remove(action);
+		}
+
 		protected Delegate[] Subscribers()
 		{
 			lock (_subscribers)
@@ -60,6 +66,8 @@ namespace Prism.Events
 	public class PubSubEvent<TPayload> : EventBase
 	{
 		public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive = false) => InternalSubscribe(action);
+
+		public void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
 
 		public void Publish(TPayload payload)
 		{

@@ -77,6 +77,7 @@ internal class ElevationMenuVM : BindableBase
     {
         ViewClosed();
         _tileRenderer.TileDownloadRequested -= DownloadTile;
+        _eventAggregator.GetEvent<TileDownloadStatusChangedEvent>().Unsubscribe(OnTileDownloadStatusChanged);
         _tileRenderer.Dispose();
     }
 }

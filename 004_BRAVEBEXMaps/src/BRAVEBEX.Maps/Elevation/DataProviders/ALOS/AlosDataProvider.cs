@@ -534,7 +534,7 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.ALOS
                 return true;
             }
 
-			if (_downloadingTileIds.Contains(tileId))
+			while (_downloadingTileIds.Contains(tileId))
             {
 				do
 				{

@@ -116,15 +116,15 @@ namespace BRAVEBEX.Maps.Elevation.DataProviders.SRTM
 						FileLoaded?.Invoke(srtmFile, "Error");
 					}
 
-					//delete temp file
 					if (success)
 					{
-						DeleteFile (tempFile);
 						_localElevationFiles.CheckCurrentElevationFiles ();
 						FileLoaded?.Invoke(srtmFile, "Downloaded");
 					}
 				}
 			}
+			//delete temp file, also when a step failed
+			DeleteFile (tempFile);
 			srtmFiles.Remove (srtmFile);
 			return success;
 		}
