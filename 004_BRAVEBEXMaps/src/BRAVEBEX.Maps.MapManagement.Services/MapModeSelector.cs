@@ -63,7 +63,7 @@ namespace BRAVEBEX.Maps.MapManagement.Services
                 {
                     await _mapSceneVM.Show(true);
                 }
-                else if (Is3DAllowed)
+                else
                 {
                     await _mapSceneVM.Show(false);
                 }
